@@ -588,7 +588,7 @@ namespace IDCard
                 btnTemInfo = (Style)this.FindResource("ButtonStyle_Founder");
                 txtTemInfo = (Style)this.FindResource("TextBoxStyle_Founder");
             }
-            else if (brandis.Brand == MainWindow.BrandEnum.TelmeTix)
+            else if (brandis.Brand == MainWindow.BrandEnum.PackardBell)
             {
                 PBImg();
                 btnTemInfo = (Style)this.FindResource("ButtonStyle_PB");

@@ -11,6 +11,11 @@ namespace IDCard.misc
     /// </summary>
     class LogtoFile
     {
+        /// <summary>
+        /// Log levels. Ex is the level that every error call passes.
+        /// </summary>
+        public enum tp { Ex = 5 }
+
         private static string sLogProgName = "Identity Card";
         private static string sLogFileName = "IDCard2.0.log";
         public static string REG_ASL = @"Software\OEM\" + sLogProgName + @"\Log";
