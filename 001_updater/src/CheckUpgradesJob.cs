@@ -325,7 +325,7 @@ namespace updater
 		void ItemDiagnoseCompleted( UpgradeItem.DiagnoseCompletedEventArgs e )
 		{
 			updater.misc.LogtoFile.WriteLog( "", 5, "item: " + e.ObjId, "" );
-			if ( e.ErrorCode != UpgradeItem.DiagnoseErrorCode.OK )
+			if ( e.ErrorCode != UpgradeItem.DiagnoseErrorCode.SUCCESSGOOD )
 			{
 				if ( e.ErrorCode == UpgradeItem.DiagnoseErrorCode.FAILED )
 				{

@@ -53,7 +53,7 @@ namespace updater
 		{
 			Launcher launcher = new Launcher();
 			
-            UInt32 errcode = launcher.Launch( executablePath, includedFiles, cypher, true );
+            UInt32 errcode = (UInt32)launcher.Launch( executablePath, includedFiles, cypher, true );
 			
             if ( errcode != 0 )
 			{

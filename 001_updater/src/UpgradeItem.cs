@@ -1,4 +1,3 @@
-using SharpBITS.Base;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
