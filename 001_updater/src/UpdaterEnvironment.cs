@@ -15,6 +15,11 @@ namespace updater
     {
         private const string REG_UPDATER = @"Software\OEM\Updater";
 
+        /// <summary>
+        /// Settings are read from many threads at once; this keeps those reads in order.
+        /// </summary>
+        private static readonly object registryLock = new object();
+
         public enum BrandEnum { Alririo, Founder, Gateway, TelmeTix }
 
         public enum StopWindowsResult { YES_RESULT = 1, NO_RESULT = 2, CANCEL_RESULT = 3 }
@@ -47,6 +52,7 @@ namespace updater
         {
             try
             {
+                lock (registryLock)
                 using (RegistryKey key = Registry.LocalMachine.CreateSubKey(REG_UPDATER))
                 {
                     key.SetValue(name, value, RegistryValueKind.String);
@@ -269,6 +275,7 @@ namespace updater
         {
             try
             {
+                lock (registryLock)
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyName))
                 {
                     object value = key == null ? null : key.GetValue(valueName);

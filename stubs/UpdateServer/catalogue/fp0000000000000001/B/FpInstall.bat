@@ -1,0 +1,2 @@
+echo Installing the sample fixpack 1
+exit 0

@@ -1,0 +1,2 @@
+echo The sample fixpack 1 is needed
+exit 0

@@ -1,0 +1,2 @@
+echo Installing the sample fixpack 2
+exit 0
