@@ -10,15 +10,10 @@ using System.Windows.Media.Imaging;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Collections;
-using Alu;
 using System.IO;
 using Microsoft.Win32;
-using updater.service;
 using System.Windows.Forms;
-using SharpBITS.Base;
-using ALUpipe;
 using updater.misc;
-using ALUNotify;
 using System.Management;
 
 namespace updater
@@ -693,7 +688,7 @@ namespace updater
         private void helpImg_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
             if (!InInstalling)
-                helpImg.Source = new BitmapImage(btn_mini_hSource);
+                helpImg.Source = new BitmapImage(btn_help_hSource);
         }
 
         private void minImg_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)

@@ -1,4 +1,3 @@
-using ALUNotifyLib;
 using System;
 using System.Windows;
 using System.Windows.Interop;

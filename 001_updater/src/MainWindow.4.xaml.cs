@@ -22,8 +22,6 @@ using Image = System.Drawing.Image;
 using Rectangle = System.Drawing.Rectangle;
 using System.Windows.Interop;
 using System.Windows.Automation.Peers;
-using ALUNotify;
-using SharpBITS.Base;
 
 namespace updater
 {

@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Alririo.UpdateLibrary;
 using System.Collections;
 using updater.misc;
 using System.Net.NetworkInformation;
@@ -603,7 +602,7 @@ namespace updater
 
                     // A SUCCESS that reports zero bytes is counted at the item's full size R8, so
                     // the running total still includes that item's full share.
-                    if (e.ErrorCode == UpgradeItem.DownloadUpgradeErrorCode.SUCCESS && e.ByteTransfered == 0)
+                    if (e.ErrorCode == UpgradeItem.DownloadUpgradeErrorCode.COMPLETED && e.ByteTransfered == 0)
                     {
 
                         UpgradeItem data = (UpgradeItem)upgrade[e.ObjId];
@@ -642,7 +641,7 @@ namespace updater
                     // The bar value is in bytes, the same unit as total.
                     progressBar1.Value = total;
 
-                    if (e.ErrorCode == UpgradeItem.DownloadUpgradeErrorCode.SUCCESS)
+                    if (e.ErrorCode == UpgradeItem.DownloadUpgradeErrorCode.COMPLETED)
                     {
                         downloadeditem.Add(e.ObjId);
                         StatusChange(e.ObjId, InstallStatus.DOWNLOADSUCCESS);

@@ -10,10 +10,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using updater.communication;
 using updater.misc;
-using updater.webservice;
-using updater.ToolWindow;
 
 namespace updater
 {
@@ -39,6 +36,15 @@ namespace updater
             History,
             Hidden
 
+        }
+
+        /// <summary>
+        /// MAIN is 0 and INSTALL is 1; SaveSelectItem tests tab != 1.
+        /// </summary>
+        enum TABSTATUS
+        {
+            MAIN = 0,
+            INSTALL
         }
 
         enum BUTTONSTATUS

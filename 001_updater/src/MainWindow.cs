@@ -6,13 +6,9 @@ using Microsoft.Win32;
 using System.Windows.Media.Imaging;
 
 using System.Xml.XPath;
-using Shortcut = IWshRuntimeLibrary.IWshShortcut;
-using ShellLink = IWshRuntimeLibrary.WshShell;
 using System.Management;
 using System.Windows.Controls.Primitives;
 
-using SharpBits.Base;
-using ALUNotify;
 using System.Runtime.InteropServices.ComTypes;
 using System.Configuration.Install;
 using System.Windows.Threading;

@@ -1,5 +1,3 @@
-using ALUNotify;
-using SharpBITS.Base;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,7 +12,7 @@ using updater.misc;
 
 namespace updater
 {
-  public partial class MainWindow : Window, IComponentConnector, IStyleConnector
+  public partial class MainWindow : Window
   {
     private System.Collections.Generic.List<Fixpack> FixpackList;
     private System.Collections.Generic.List<Fixpack> HiddenList;
@@ -66,104 +64,6 @@ namespace updater
     /// </summary>
     private int DPI = 96;
     private const int LOGPIXELSX = 88;
-    /// <summary>
-    /// These fields are assigned from named XAML elements through IComponentConnector.Connect and
-    /// are null until the XAML content is loaded.
-    /// </summary>
-    internal Image bgImg;
-    internal Image helpImg;
-    internal Image minImg;
-    internal Image closeImg;
-    internal Image tabfixleftImg;
-    internal Image tabfixmidImg;
-    internal Image tabfixlineImg;
-    internal Image tabsettingmidImg;
-    internal Image tabsettinglineImg;
-    internal Image tabupdatemidImg;    
-    internal Image tabhiddenlineImg;
-    internal Image tabhiddenmidImg;    
-    internal Image tabupdaterightImg;
-    internal TextBlock but_fpk;
-    internal TextBlock but_set;
-    internal TextBlock but_his;
-    internal TextBlock but_hidden;
-    internal Button but_hidden_restore;
-    internal Button but_main_Install;
-    internal Button but_main_check;
-    internal TabControl tabControl1;
-    internal TabItem MainTab;
-    internal Image rebootImg;
-    internal Label label6;
-    internal Label lab_main_title;
-    internal TextBlock txtblk_main_des;
-    internal DataGrid Main_DataGrid;
-    internal MenuItem hide_update_menu;
-    internal Label labeltable1;
-    internal Image image_content_left;
-    internal Label labeltable2;
-    internal Image image_content_right;
-    internal Border borderleft;
-    internal Border borderright;
-    internal TextBox txt_main_des;
-    internal TabItem HiddenHistoryTab;
-    internal Image Hidden_rebootImg;
-    internal Label Hidden_label6;
-    internal Label lab_hidden_title;
-    internal TextBlock txtblk_hidden_des;
-    internal DataGrid Hidden_DataGrid;
-    internal MenuItem restore_update_menu;
-    internal Label Hidden_labeltable1;
-    internal Image Hidden_image_content_left;
-    internal Label Hidden_labeltable2;
-    internal Image Hidden_image_content_right;
-    internal Border Hidden_borderleft;
-    internal Border Hidden_borderright;
-    internal TextBox txt_hidden_des;
-    internal TabItem Installtab;
-    internal Label lab_install_title;
-    internal ProgressBar progressBar1;
-    internal Label lab_install_status;
-    internal DataGrid Install_DataGrid;
-    internal Label labeltable6;
-    internal Image image_install_left;
-    internal Label labeltable5;
-    internal Image image_install_right;
-    internal Border border3;
-    internal TabItem Finishtab;
-    internal Image finishImg;
-    internal Label lab_finish_title;
-    internal DataGrid Finish;
-    internal Label labeltable7;
-    internal Image image_finish_left;
-    internal Label labeltable8;
-    internal Image image_finish_right;
-    internal Border border7;
-    internal Image cancelImg;
-    internal Label lab_finish_uninstall;
-    internal TabItem HistoryTab;
-    internal DataGrid History_DataGrid;
-    internal Label labeltable3;
-    internal Image image_history_left;
-    internal Label labeltable4;
-    internal Image image_history_right;
-    internal Border border2;
-    internal TabItem SettingsTab;
-    internal Label lab_settings_title;
-    internal Image rb_settings_month;
-    internal Label txt_settings_month;
-    internal Image rb_settings_week;
-    internal Label txt_settings_week;
-    internal Image rb_settings_day;
-    internal Label txt_settings_day;
-    internal Image rb_settings_non;
-    internal Label txt_settings_non;
-    internal Button but_main_stop;
-    internal Button but_main_finish;
-    internal StackPanel stackPanel1;
-    internal Image IconImg;
-    internal TextBlock TxtBlk_Title;
-    internal Label label1;
-    internal Image brandImg;
     private string RebootImg = "Images144/icon/reboot_icon.png";
     private string DownloadImg = "Images144/icon/download_icon.png";
     private string DownloadFinishImg = "Images144/icon/download_finish.png";
@@ -218,7 +118,6 @@ namespace updater
     private Flow f = (Flow) Application.Current;
     private bool InstallFlag = true;
     private System.Collections.Hashtable ht = new System.Collections.Hashtable();
-    private bool _contentLoaded;
 
     /// <summary>
     /// With LOGPIXELSX (88) as the index, this returns the horizontal pixels per logical inch of

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
-using ALU.Windows.Forms.Notify;
 
 namespace updater
 {

@@ -14,7 +14,6 @@ using System.Threading;
 using System.IO.Pipes;
 using System.Security.AccessControl;
 using System.Windows.Threading;
-using FixpackDaemon;
 
 using updater.misc;
 
