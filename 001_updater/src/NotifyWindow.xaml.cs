@@ -58,6 +58,8 @@ namespace updater
                 IconSource.UriSource = new Uri("pack://application:,,,/Images/updater_icon.ico");
                 IconSource.EndInit();
                 tb.IconSource = IconSource;
+                // H.NotifyIcon adds an icon made in code to the tray only when asked.
+                tb.ForceCreate(false);
                 // A double-click on the tray icon and the Launch menu item share one handler.
                 tb.TrayMouseDoubleClick += new RoutedEventHandler(MenuItemLaunch_Click);
                 tb.ContextMenu = new System.Windows.Controls.ContextMenu();
