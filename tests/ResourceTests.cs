@@ -36,5 +36,19 @@ namespace tests
         {
             Assert.Empty(Missing("updater.exe", Path.Combine("001_updater", "src")));
         }
+
+        [Fact]
+        public void IDCardResourcesAreAllInTheAssembly()
+        {
+            Assert.Empty(Missing("IDCard.exe", Path.Combine("002_IDCard", "src")));
+            string mui = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "002_IDCard", "src", "MUI");
+            Assert.All(Directory.GetFiles(mui, "*.xaml"), file =>
+            {
+                string text = File.ReadAllText(file);
+                Assert.Contains("x:Key=\"AppTitle\"", text);
+                Assert.Contains("x:Key=\"MsgGuest\">", text);
+                Assert.Contains("{0}", text);
+            });
+        }
     }
 }
