@@ -13,7 +13,7 @@ namespace SharpBits.Base
 
     public enum JobType { Download }
 
-    public enum JobPriority { ForeGround, High, Normal, Low }
+    public enum JobPriority { ForeGround }
 
     [Flags]
     public enum NotificationFlags { JobTransferred = 1, JobErrorOccured = 2 }
