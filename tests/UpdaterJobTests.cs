@@ -36,6 +36,10 @@ namespace tests
             probe.Stop();
             server = new UpdateServer.UpdateServer(catalogue, "http://127.0.0.1:" + port + "/");
             server.Start();
+            // Mono's HttpWebRequest runs the callback on the calling thread when the answer is
+            // already in, and the check's worker then waits on itself. A short pause keeps the
+            // answer behind BeginGetResponse, as on Windows.
+            server.Recorded += r => { if (r.StartsWith("MANIFEST")) Thread.Sleep(300); };
             TestSettings.UseFreshDataDir(server.Prefix);
         }
 
@@ -120,6 +124,8 @@ namespace tests
 
             Assert.Equal(new object[] { Needed }, Check().WorkingUpgrade.Keys);
             Assert.Equal(new[] { "MANIFEST fp ALURC 0", "MANIFEST fp ALURC 1" }, server.Records.Where(r => r.StartsWith("MANIFEST")));
+            CheckAndDownload();
+            Assert.Equal(2, server.Records.Count(r => r == "MANIFEST fp ALURC 1"));
         }
 
         [Fact]
@@ -173,12 +179,20 @@ namespace tests
         [Fact]
         public void CancelEndsTheCheckAndDropsTheDownloadEvents()
         {
+            // The server holds its answer to the cancelled check, an error code that starts no
+            // diagnosis, until the job has ended; the request itself would time out after 30 s.
+            WriteCatalogue("fp.alurc", "5");
+            ManualResetEventSlim asked = new ManualResetEventSlim(false), answer = new ManualResetEventSlim(false);
+            server.Recorded += r => { if (r.StartsWith("MANIFEST")) { asked.Set(); answer.Wait(); } };
             UpdaterEnvironment.IsLastCheckStatusGood = true;
             CheckUpgradesJob job = new CheckUpgradesJob(UpdaterEnvironment.FpManifestRemotePath, UpdaterEnvironment.FpManifestLocalPath);
             job.Start();
+            Assert.True(asked.Wait(30000));
             job.Cancel();
-            Assert.True(job.JobDone.Wait(30000));
+            Assert.True(job.JobDone.Wait(10000));
             Assert.True(job.IsCancel.IsSet);
+            File.Delete(Path.Combine(catalogue, "fp.alurc"));
+            answer.Set();
 
             UpgradeItem item = (UpgradeItem)Check().WorkingUpgrade[Needed];
             int events = 0;

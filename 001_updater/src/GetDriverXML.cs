@@ -331,6 +331,7 @@ namespace updater
                 }
                 else if (resp.Headers["ALURC"] == "1") //read the local file
                 {
+                    responseStream.Close();
                     /*read the local file*/
                     string cPath = _szXmlInfoPath;
                     if (!System.IO.File.Exists(cPath))

@@ -175,6 +175,10 @@ namespace updater
                 this.WindowState = WindowState.Normal;
 
             }
+            else if (this.WindowState == WindowState.Minimized)
+            {
+                Window_SizeChanged(sender, null);
+            }
         }
 
         private void but_hidden_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
