@@ -53,11 +53,17 @@ namespace tests
             File.WriteAllText(Path.Combine(catalogue, path), text);
         }
 
-        private static CheckUpgradesJob Check()
+        private static CheckUpgradesJob StartCheck()
         {
             UpdaterEnvironment.IsLastCheckStatusGood = true;
             CheckUpgradesJob job = new CheckUpgradesJob(UpdaterEnvironment.FpManifestRemotePath, UpdaterEnvironment.FpManifestLocalPath);
             job.Start();
+            return job;
+        }
+
+        private static CheckUpgradesJob Check()
+        {
+            CheckUpgradesJob job = StartCheck();
             Assert.True(job.JobDone.Wait(60000));
             return job;
         }
@@ -184,9 +190,7 @@ namespace tests
             WriteCatalogue("fp.alurc", "5");
             ManualResetEventSlim asked = new ManualResetEventSlim(false), answer = new ManualResetEventSlim(false);
             server.Recorded += r => { if (r.StartsWith("MANIFEST")) { asked.Set(); answer.Wait(); } };
-            UpdaterEnvironment.IsLastCheckStatusGood = true;
-            CheckUpgradesJob job = new CheckUpgradesJob(UpdaterEnvironment.FpManifestRemotePath, UpdaterEnvironment.FpManifestLocalPath);
-            job.Start();
+            CheckUpgradesJob job = StartCheck();
             Assert.True(asked.Wait(30000));
             job.Cancel();
             Assert.True(job.JobDone.Wait(10000));
