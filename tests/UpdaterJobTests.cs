@@ -80,12 +80,15 @@ namespace tests
         private static UpgradeItem CheckAndDownload()
         {
             UpgradeItem item = (UpgradeItem)Check().WorkingUpgrade[Needed];
+            UpgradeItem.DownloadUpgradeErrorCode earlier = UpgradeItem.DownloadUpgradeErrorCode.ERROR;
+            item.DownloadEvent += e => earlier = e.ErrorCode;
             UpgradeItem.DownloadEventArgs downloaded = WaitFor<UpgradeItem.DownloadEventArgs>(done =>
             {
                 item.DownloadEvent += e => { if (e.ErrorCode != UpgradeItem.DownloadUpgradeErrorCode.TRANSFERRING) done(e); };
                 item.Download();
             });
             Assert.Equal(UpgradeItem.DownloadUpgradeErrorCode.COMPLETED, downloaded.ErrorCode);
+            Assert.Equal(UpgradeItem.DownloadUpgradeErrorCode.COMPLETED, earlier);
             Assert.True(File.Exists(Path.Combine(item.FPBLocalDirPath, "FpInstall.bat")));
             return item;
         }
@@ -135,6 +138,51 @@ namespace tests
         }
 
         [Fact]
+        public void ManifestItemLeavingOutAnAttributeDoesNotTakeTheItemBeforeIt()
+        {
+            // 1002, asking for a reboot, now comes first, and 1001 after it leaves Reboot out.
+            string[] items = File.ReadAllLines(Path.Combine(catalogue, "fp.xml")).Where(l => l.Contains("<Item ")).ToArray();
+            WriteCatalogue("fp.xml", File.ReadAllText(Path.Combine(catalogue, "fp.xml")).Replace(items[0], "")
+                .Replace(items[1], items[1].Replace("Reboot=\"N\"", "Reboot=\"Y\"") + items[0].Replace(" Reboot=\"N\"", "")));
+            Assert.Equal(UpgradeItem.RebootTypeEnum.NONEED, ((UpgradeItem)Check().WorkingUpgrade[Needed]).Reboot);
+        }
+
+        [Fact]
+        public void ManifestThatCannotBeSavedEndsTheCheckNotGoodWithoutDiagnosing()
+        {
+            Directory.CreateDirectory(UpdaterEnvironment.FpManifestLocalPath);
+            Assert.Equal(0, Check().WorkingUpgrade.Count);
+            Assert.False(UpdaterEnvironment.IsLastCheckStatusGood);
+            Assert.False(WaitForRecord("REPORT", "Before launch fixpack-D"));
+        }
+
+        [Fact]
+        public void OneManagerDownloadsEachQueuedPackageAndAFailureDeletesOnlyItsOwnFolder()
+        {
+            DownloadMgr manager = new DownloadMgr();
+            System.Collections.Generic.List<DownloadMgr.NotifyMgrArgs> ended = new System.Collections.Generic.List<DownloadMgr.NotifyMgrArgs>();
+            manager.DownloadEvent += e => { if (e.statusCode != DownloadMgr.DownloadMgrReturnCode.TRANSFERRING) lock (ended) ended.Add(e); };
+            string[] folders = Enumerable.Range(1, 3).Select(i => Path.Combine(UpdaterEnvironment.DataDirPath, "package" + i)).ToArray();
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal(0, manager.DownloadQueue(server.Prefix + "application/fixpack/fp000000000000000" + (i + 1) + "/Fixpack-B.zip", folders[i]));
+            }
+            for (int i = 0; i < 600 && ended.Count < 2; i++) Thread.Sleep(100);
+            Assert.True(File.Exists(Path.Combine(folders[0], "FpInstall.bat")));
+            Assert.True(File.Exists(Path.Combine(folders[1], "FpInstall.bat")));
+
+            // The temp folder can't be made once a file stands at its place.
+            string temp = Path.Combine(UpdaterEnvironment.LocalDownloadDirPath, "BITS_tmp");
+            Directory.Delete(temp, true);
+            File.WriteAllText(temp, "");
+            manager.DownloadQueue(server.Prefix + "application/fixpack/fp0000000000000001/Fixpack-B.zip?third", folders[2]);
+            for (int i = 0; i < 100 && ended.Count < 3; i++) Thread.Sleep(100);
+            Assert.Equal(DownloadMgr.DownloadMgrReturnCode.ERROR, ended[2].statusCode);
+            Assert.StartsWith(folders[2], ended[2].localpath);
+            Assert.True(File.Exists(Path.Combine(folders[1], "FpInstall.bat")));
+        }
+
+        [Fact]
         public void CheckAnsweredWithAnErrorCodeEndsEmptyAndNotGood()
         {
             WriteCatalogue("fp.alurc", "5");
@@ -146,7 +194,10 @@ namespace tests
         public void InstallDownloadsPackageBRunsItAndRecordsTheHistory()
         {
             UpgradeItem item = CheckAndDownload();
+            UpgradeItem.InstallUpgradeErrorCode earlier = UpgradeItem.InstallUpgradeErrorCode.FAILED;
+            item.InstallCompleted += e => earlier = e.ErrorCode;
             Assert.Equal(UpgradeItem.InstallUpgradeErrorCode.SUCCESS, Install(item));
+            Assert.Equal(UpgradeItem.InstallUpgradeErrorCode.SUCCESS, earlier);
             Assert.Equal(UpgradeItem.FixpackStatus.INSTALLED, new UpgradeItem(Needed).FPStatus);
             UpgradeItem installed = (UpgradeItem)Upgrade.UpgradeHistoryInit()[Needed];
             Assert.True(installed.InstalledTime > DateTime.Now.AddMinutes(-5));

@@ -83,6 +83,8 @@ namespace updater
         /// DPI selects the image set. 200, 144 and 120 have their own sets; any other value,
         /// including the default 96, uses the 96 set.
         /// </summary>
+        private int imgDPI = 96;
+
         public CheckWindow(int DPI = 96)
         {
             InitializeComponent();
@@ -96,6 +98,8 @@ namespace updater
         /// </summary>
         void ImgLoading(int DPI)
         {
+            // The close image's hover and press art come from the same set.
+            imgDPI = (DPI == 200 || DPI == 144 || DPI == 120) ? DPI : 96;
             Style buttonStyle96 = (Style)(this.FindResource("ButtonStyle_alririo"));
             if (DPI == 200)
             {
@@ -235,13 +239,13 @@ namespace updater
 
         private void closeImg_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            Uri uriSource = new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_h.png", UriKind.Relative);
+            Uri uriSource = new Uri("/updater;component/Images" + imgDPI + "/close_btn_dialog/btn_close02_h.png", UriKind.Relative);
             this.closeImg.Source = new BitmapImage(uriSource);
         }
 
         private void closeImg_MouseLeave(object sender, MouseEventArgs e)
         {
-            Uri uriSource = new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_n.png", UriKind.Relative);
+            Uri uriSource = new Uri("/updater;component/Images" + imgDPI + "/close_btn_dialog/btn_close02_n.png", UriKind.Relative);
             this.closeImg.Source = new BitmapImage(uriSource);
         }
 
@@ -264,7 +268,7 @@ namespace updater
         /// </summary>
         private void closeImg_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Uri uriSource = new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_p.png", UriKind.Relative);
+            Uri uriSource = new Uri("/updater;component/Images" + imgDPI + "/close_btn_dialog/btn_close02_p.png", UriKind.Relative);
             this.closeImg.Source = new BitmapImage(uriSource);
 
             if (this.checkStopCompleted != null)

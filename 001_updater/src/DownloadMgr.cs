@@ -118,7 +118,7 @@ namespace updater
 
             try
             {
-                ThreadPool.QueueUserWorkItem(new WaitCallback(Worker));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(Worker), DownloadJob);
             }
             catch (NotSupportedException e)
             { 
@@ -128,7 +128,7 @@ namespace updater
                 try
                 {
                     Thread T = new Thread(new ParameterizedThreadStart(Worker));
-                    T.Start();
+                    T.Start(DownloadJob);
                 }
                 catch (Exception E)
                 {
@@ -145,7 +145,8 @@ namespace updater
 
 			mut.WaitOne();
 
-			DownloadFileArgs localJob = DownloadJob; 
+			// Each worker takes the job it was queued with, not the last one queued.
+			DownloadFileArgs localJob = (DownloadFileArgs)obj;
 
 			if (myAL.Count > 0 && localJob.url != string.Empty) { DownloadFile(localJob.url, localJob.localpath); }
 
@@ -161,6 +162,8 @@ namespace updater
             tempFolder = UpdaterEnvironment.LocalDownloadDirPath + "\\BITS_tmp";
             BITSTempFolder = tempFolder + "\\" + zipFileName;
             FpEXLocalFilePath = localpath + "\\fpex.xml";
+            // Set before the first CallError, which deletes this download's own folder.
+            localFolder = localpath + "\\";
          
             try
             {
@@ -177,7 +180,6 @@ namespace updater
             }
 
             localZipName = BITSTempFolder + "\\tmp.zip";
-			localFolder = localpath + "\\";
             BITSTempFolder = BITSTempFolder + @"\";
             
 			SharpBits.Base.BitsJob dojob = null;

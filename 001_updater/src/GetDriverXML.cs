@@ -230,6 +230,7 @@ namespace updater
             catch (WebException e)
             {
                 if(resp != null) resp.Close();
+                if (e.Response != null) e.Response.Close();
                 LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "RespCallback()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
                 return;
@@ -284,7 +285,18 @@ namespace updater
                     {
 
                         Encoding encoder = System.Text.Encoding.UTF8;
-                        byte[] bytes = ReadStreamToEnd(responseStream);
+                        byte[] bytes;
+                        try
+                        {
+                            bytes = ReadStreamToEnd(responseStream);
+                        }
+                        catch (System.Exception e)
+                        {
+                            responseStream.Close();
+                            LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "RespCallback()");
+                            EventParse(new GetAndParseXMLArgs(-1, null));
+                            return;
+                        }
 
                         if (resp.ContentEncoding.ToLower(stCultureInfo_enUS) == "gzip")
                         {
@@ -307,11 +319,12 @@ namespace updater
                                 responseStream.Close();
                                 lock (thisLock)
                                 {
-                                    SaveToFile(szXmlText, _szXmlInfoPath);
+                                    if (!SaveToFile(szXmlText, _szXmlInfoPath)) { return; }
                                 }
                             }
                             catch (System.Exception e)
                             {
+                                responseStream.Close();
                                 LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "RespCallback()");
                                 EventParse(new GetAndParseXMLArgs(-1, null));
                                 return;
@@ -324,7 +337,7 @@ namespace updater
                             responseStream.Close();
                             lock (thisLock)
                             {
-                                SaveToFile(szXmlText, _szXmlInfoPath);
+                                if (!SaveToFile(szXmlText, _szXmlInfoPath)) { return; }
                             }
                         }
                     }
@@ -404,33 +417,34 @@ namespace updater
 
         private void ParseXML(ref Upgrade alDiffItem, ref System.Xml.XmlNode oNode_Items)
         {
-            string szObjID = string.Empty;
-            string szFileID = string.Empty;
-            string szVersion = string.Empty;
-            string szInstallFile = string.Empty;
-            string szSize = string.Empty;
-            string szReboot = string.Empty;
-            string szClass = string.Empty;
-            string szName = string.Empty;
-            string szExecuteCmd = string.Empty;
-            string szPublisher = string.Empty;
-            string szDescription = string.Empty;
-	        string szGUID = string.Empty;
-            string szInstallType = string.Empty;
-            string szHID = string.Empty;
-            string szSSID = string.Empty;
-            string szOS = string.Empty;
-            string szRO = string.Empty;
-            string szCountry = string.Empty;
-            string szR6 = string.Empty;
-            string szR7 = string.Empty;
-            string svR8 = string.Empty;
-            string szR9 = string.Empty;
-            string szServiceTag = string.Empty;
-
 
             for (int i = 0; i < oNode_Items.ChildNodes.Count; i++)
             {
+                // Declared in the loop, so an attribute that an item leaves out is empty rather
+                // than the previous item's value.
+                string szObjID = string.Empty;
+                string szFileID = string.Empty;
+                string szVersion = string.Empty;
+                string szInstallFile = string.Empty;
+                string szSize = string.Empty;
+                string szReboot = string.Empty;
+                string szClass = string.Empty;
+                string szName = string.Empty;
+                string szExecuteCmd = string.Empty;
+                string szPublisher = string.Empty;
+                string szDescription = string.Empty;
+                string szGUID = string.Empty;
+                string szInstallType = string.Empty;
+                string szHID = string.Empty;
+                string szSSID = string.Empty;
+                string szOS = string.Empty;
+                string szRO = string.Empty;
+                string szCountry = string.Empty;
+                string szR6 = string.Empty;
+                string szR7 = string.Empty;
+                string svR8 = string.Empty;
+                string szR9 = string.Empty;
+                string szServiceTag = string.Empty;
                 XmlNode oNode_Item = oNode_Items.ChildNodes[i];
                 if (oNode_Item.Attributes["ObjID"] != null)
                 {
@@ -557,7 +571,10 @@ namespace updater
             return;
         }
 
-        private void SaveToFile(string Data, string path)
+        /// <summary>
+        /// Returns false when the file was not saved; the failure has then been raised already.
+        /// </summary>
+        private bool SaveToFile(string Data, string path)
         {
 
             char[] delimiter1 = new char[] { '\0' };
@@ -575,26 +592,27 @@ namespace updater
                     if (fileWriter != null) fileWriter.Close();
                     LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
                     EventParse(new GetAndParseXMLArgs(-1, null));
-                    return;
+                    return false;
                 }
                 catch (NotSupportedException e)
                 {
                     if (fileWriter != null) fileWriter.Close();
                     LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
                     EventParse(new GetAndParseXMLArgs(-1, null));
-                    return;
+                    return false;
                 }
                 catch (IOException e)
                 {
                     if (fileWriter != null) fileWriter.Close();
                     LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
                     EventParse(new GetAndParseXMLArgs(-1, null));
-                    return;
+                    return false;
                 }
                 finally
                 {
                     if (fileWriter != null) fileWriter.Close();
                 }
+                return true;
             }
             catch (UnauthorizedAccessException e)
             {
@@ -621,12 +639,17 @@ namespace updater
                 LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
             }
+            catch (IOException e)
+            {
+                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                EventParse(new GetAndParseXMLArgs(-1, null));
+            }
             catch (NotSupportedException e)
             {
                 LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
             }
-
+            return false;
         }
 
         private void InitStringArray(ref string[] SA)

@@ -404,7 +404,7 @@ namespace updater
                     if (!fp.Select)
                         count--;
                 }
-                if (count == 0)
+                if (count > 0)
                 {
                     but_main_Install.IsEnabled = true;
                 }
@@ -531,10 +531,10 @@ namespace updater
                 }
                 else
                 {
-                    // Restores the flag cleared when the stop dialog opened. If every selected
-                    // item finished downloading while the dialog was up, installation starts here.
+                    // Restores the flag cleared when the stop dialog opened. If every item still to
+                    // install finished downloading while the dialog was up, installation starts here.
                     InstallFlag = true;
-                    if (downloadeditem.Count == SelectList.Count)
+                    if (downloadeditem.Count == NumOfInstall)
                         ItemInstall();
                     Install_DataGrid.Items.Refresh();
                 }

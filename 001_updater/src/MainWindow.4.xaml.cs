@@ -44,6 +44,7 @@ namespace updater
                 IntPtr screenDC = GetDC(IntPtr.Zero);
                 // Only LOGPIXELSX is read. Horizontal and vertical DPI are taken to be equal.
                 double dpi = GetDeviceCaps(screenDC, LOGPIXELSX);
+                ReleaseDC(IntPtr.Zero, screenDC);
                 if (dpi <= 96)
                 {
                     return 96;

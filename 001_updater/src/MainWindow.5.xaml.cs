@@ -667,7 +667,7 @@ namespace updater
                     // On ERROR the failed item is taken out of NumOfInstall, so the batch counts
                     // as finished once every remaining item has downloaded. Example: 3 queued, 2
                     // downloaded, third fails: NumOfInstall becomes 2, 2 - 2 == 0, and
-                    // installation starts for the two.
+                    // installation starts for the two, as on success only while InstallFlag is set.
                     if (e.ErrorCode == UpgradeItem.DownloadUpgradeErrorCode.ERROR)
                     {
                         StatusChange(e.ObjId, InstallStatus.DOWNLOADFAIL);
@@ -687,7 +687,7 @@ namespace updater
                                 rmc.SendReport();
                                 ToFinishTab();
                             }
-                            else
+                            else if (InstallFlag)
                             {
                                 ItemInstall();
                             }

@@ -129,6 +129,9 @@ namespace updater
     [DllImport("user32.dll", EntryPoint = "GetDC")]
     private static extern IntPtr GetDC(IntPtr Hwnd);
 
+    [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+    private static extern int ReleaseDC(IntPtr Hwnd, IntPtr hdc);
+
     public MainWindow(bool fromTray)
     {
       // As in the parameterless constructor, failures are only logged and the window is still

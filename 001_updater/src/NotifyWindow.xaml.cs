@@ -253,10 +253,10 @@ namespace updater
         }
 
         /// <summary>
-        /// This hides Window.Close instead of overriding it, so the tray icon is collapsed and
-        /// disposed only when Close is called through a NotifyWindow reference.
+        /// The tray icon is collapsed and disposed however the window closes, including a system
+        /// close or the application's shutdown.
         /// </summary>
-        new public void Close()
+        protected override void OnClosed(EventArgs e)
         {
             if (tb != null)
             {
@@ -264,7 +264,7 @@ namespace updater
                 tb.Dispose();
                 tb = null;
             }
-            base.Close();
+            base.OnClosed(e);
         }
 
         private void MenuItemLaunch_Click(object sender, RoutedEventArgs e)

@@ -62,6 +62,8 @@ namespace updater
         /// </summary>
         private void ImgLoading(int DPI)
         {
+            // The close image's hover and press art come from the same set.
+            imgDPI = (DPI == 200 || DPI == 144 || DPI == 120) ? DPI : 96;
             // Always looked up first, so this key must resolve even when a branch replaces it.
             System.Windows.Style bt_style = (System.Windows.Style)FindResource("ButtonStyle_alririo");
 
@@ -131,6 +133,8 @@ namespace updater
         /// REBOOT picks the description text: true selects RebootDes, false selects ShutdownDes.
         /// Images are loaded after InitializeComponent because named elements are null before it.
         /// </summary>
+        private int imgDPI = 96;
+
         public RebootWindow(int DPI = 96, bool REBOOT=true)
         {
             InitializeComponent();
@@ -170,7 +174,11 @@ namespace updater
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            // DragMove throws unless the left button is down.
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                this.DragMove();
+            }
         }
 
         private void but_reboot_now_Click(object sender, RoutedEventArgs e)
@@ -182,13 +190,13 @@ namespace updater
 
         private void closeImg_MouseLeave(object sender, MouseEventArgs e)
         {
-            System.Uri resourceUri = new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_n.png", UriKind.Relative);
+            System.Uri resourceUri = new Uri("/updater;component/Images" + imgDPI + "/close_btn_dialog/btn_close02_n.png", UriKind.Relative);
             closeImg.Source = new System.Windows.Media.Imaging.BitmapImage(resourceUri);
         }
 
         private void closeImg_MouseMove(object sender, MouseEventArgs e)
         {
-            System.Uri resourceUri = new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_h.png", UriKind.Relative);
+            System.Uri resourceUri = new Uri("/updater;component/Images" + imgDPI + "/close_btn_dialog/btn_close02_h.png", UriKind.Relative);
             closeImg.Source = new System.Windows.Media.Imaging.BitmapImage(resourceUri);
         }
 
@@ -203,7 +211,7 @@ namespace updater
 
         private void closeImg_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            System.Uri resourceUri = new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_p.png", UriKind.Relative);
+            System.Uri resourceUri = new Uri("/updater;component/Images" + imgDPI + "/close_btn_dialog/btn_close02_p.png", UriKind.Relative);
             closeImg.Source = new System.Windows.Media.Imaging.BitmapImage(resourceUri);
         }
 

@@ -86,6 +86,8 @@ namespace updater
         /// Named elements exist only after InitializeComponent, so images and styles are loaded
         /// after it. DPI defaults to 96.
         /// </summary>
+        private int imgDPI = 96;
+
         public StopWindow(int DPI=96)
         {
             InitializeComponent();
@@ -108,6 +110,8 @@ namespace updater
         }
         private void ImgLoading(int DPI)
         {
+            // The close image's hover and press art come from the same set.
+            imgDPI = (DPI == 200 || DPI == 144 || DPI == 120) ? DPI : 96;
             // This lookup always runs first, so the ButtonStyle_alririo key must resolve even when
             // a branch replaces it. FindResource throws on a missing key.
             System.Windows.Style bt_style = (System.Windows.Style)FindResource("ButtonStyle_alririo");
@@ -192,7 +196,11 @@ namespace updater
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            // DragMove throws unless the left button is down.
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                this.DragMove();
+            }
         }
 
         private void but_stop_cancel_Click(object sender, RoutedEventArgs e)
@@ -256,7 +264,7 @@ namespace updater
 
         private void closeImg_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            System.Uri resourceUri = new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_p.png", UriKind.Relative);
+            System.Uri resourceUri = new Uri("/updater;component/Images" + imgDPI + "/close_btn_dialog/btn_close02_p.png", UriKind.Relative);
             closeImg.Source = new System.Windows.Media.Imaging.BitmapImage(resourceUri);
         }
 
@@ -267,13 +275,13 @@ namespace updater
 
         private void closeImg_MouseLeave_1(object sender, MouseEventArgs e)
         {
-            System.Uri resourceUri = new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_n.png", UriKind.Relative);
+            System.Uri resourceUri = new Uri("/updater;component/Images" + imgDPI + "/close_btn_dialog/btn_close02_n.png", UriKind.Relative);
             closeImg.Source = new System.Windows.Media.Imaging.BitmapImage(resourceUri);
         }
 
         private void closeImg_MouseEnter(object sender, MouseEventArgs e)
         {
-            System.Uri resourceUri = new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_h.png", UriKind.Relative);
+            System.Uri resourceUri = new Uri("/updater;component/Images" + imgDPI + "/close_btn_dialog/btn_close02_h.png", UriKind.Relative);
             closeImg.Source = new System.Windows.Media.Imaging.BitmapImage(resourceUri);
         }
 

@@ -70,7 +70,9 @@ namespace updater
         {
             add
             {
-                downloadEvent = value;
+                // Each subscriber is kept; the same handler subscribed again is kept once.
+                downloadEvent -= value;
+                downloadEvent += value;
             }
             remove
             {
@@ -247,7 +249,9 @@ namespace updater
         {
             add
             {
-               installCompleted = value;
+                // Each subscriber is kept; the same handler subscribed again is kept once.
+                installCompleted -= value;
+                installCompleted += value;
             }
             remove
             {

@@ -40,10 +40,10 @@ namespace updater
             SINGLEINSTAMCE = (int)FPDExitCode.NONEEDTOBECHECKED - 1,
             NONEEDTOBECHECKED = (int)FPDExitCode.NONEEDTOBECHECKED,
             /// <summary>
-            /// 0x402 + 1 = 0x403 (1027). SELFUPGRADE below has the same value.
+            /// 0x402 + 1 = 0x403 (1027), and SELFUPGRADE 0x404 (1028), so the two exits differ.
             /// </summary>
             NOTADMIN = (int)FPDExitCode.NONEEDTOBECHECKED + 1,
-            SELFUPGRADE = (int)FPDExitCode.NONEEDTOBECHECKED + 1,
+            SELFUPGRADE = (int)FPDExitCode.NONEEDTOBECHECKED + 2,
         }
         enum FPDExitCode
         {
@@ -91,6 +91,7 @@ namespace updater
 
         /// <summary>
         /// Moves hidden items into hiddenHistory, and items no longer hidden back into upgrade.
+        /// upgrade is always locked before hiddenHistory.
         /// </summary>
         private void HiddenHistorySync()
         {
@@ -106,11 +107,11 @@ namespace updater
                         lock (hiddenHistory)
                         {
                             hiddenHistory.Update(pair.Key, pair.Value);
-                            break;
                         }
                     }
                 }
             }
+            lock (upgrade)
             lock (hiddenHistory)
             {
                 UpgradeItem item2;
@@ -366,7 +367,7 @@ namespace updater
                 try
                 {
                     // Grants Everyone read/write so a second instance can connect as the client.
-                    PipeAccessRule pipeAccessRule = new PipeAccessRule("Everyone", 
+                    PipeAccessRule pipeAccessRule = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null),
                         PipeAccessRights.ReadWrite, AccessControlType.Allow);
                     PipeSecurity pipeSecurity = new PipeSecurity();
                     pipeSecurity.AddAccessRule(pipeAccessRule);
@@ -773,6 +774,7 @@ namespace updater
             apJob.Start();
             fpJob.JobDone.Wait();
             apJob.JobDone.Wait();
+            CheckUpgradesErrorCode errorCode = CheckUpgradesErrorCode.SUCCESS;
             try
             {
                 // The return inside try still runs the finally block, so a cancelled check raises
@@ -801,12 +803,14 @@ namespace updater
             {
                 LogtoFile.WriteLog(String.Empty, (int)updater.misc.LogLevel.ERROR, ex.ToString(),
                     String.Empty);
+                errorCode = CheckUpgradesErrorCode.UNKNOWNERROR;
+                UpdaterEnvironment.IsLastCheckStatusGood = false;
             }
             finally
             {
                 if (checkUpgradesCompleted != null)
                 {
-                    checkUpgradesCompleted(new CheckUpgradesCompletedEventArgs(CheckUpgradesErrorCode.SUCCESS,
+                    checkUpgradesCompleted(new CheckUpgradesCompletedEventArgs(errorCode,
                         this.Upgrade));
                 }
                 if (!startUpEvent.IsSet) { startUpEvent.Set(); }
@@ -839,9 +843,10 @@ namespace updater
                 {
                     LogtoFile.WriteLog(String.Empty, (int)updater.misc.LogLevel.INFO,
                                         "send named pipe command for SingleInstance", String.Empty);
+                    NamedPipeClientStream pipeClient = null;
                     try
                     {
-                        NamedPipeClientStream pipeClient = new NamedPipeClientStream(".",
+                        pipeClient = new NamedPipeClientStream(".",
                                                                                     Flow.INTANCEMUTEXGUID, PipeDirection.InOut,
                                                                                     PipeOptions.WriteThrough | PipeOptions.Asynchronous);
                         // Waits up to 3000 ms for the running instance's pipe.
@@ -859,6 +864,11 @@ namespace updater
                     {
                         LogtoFile.WriteLog(String.Empty, (int)updater.misc.LogLevel.ERROR, ex.ToString(),
                                             String.Empty);
+                    }
+                    finally
+                    {
+                        // Also closes the writer's stream, on a timeout as well as after the write.
+                        if (pipeClient != null) { pipeClient.Dispose(); }
                     }
                 }
                 return (false);

@@ -53,6 +53,8 @@ namespace IDCard
         private static extern int GetDeviceCaps(IntPtr hdc, int Index);
         [DllImport("user32.dll", EntryPoint = "GetDC")]
         private static extern IntPtr GetDC(IntPtr Hwnd);
+        [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+        private static extern Int32 ReleaseDC(IntPtr Hwnd, IntPtr hdc);
         /// <summary>
         /// Returns the BIOS SerialNumber, trimmed. If there are several instances, the last one
         /// wins. The result is empty when WMI fails or returns no instance.
@@ -171,8 +173,8 @@ namespace IDCard
                 {
                     // OpenBaseKey lets the 32-bit and 64-bit registry views be read explicitly,
                     // whatever the bitness of this process.
-                    key2 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
-                    value = key2.OpenSubKey(@"SOFTWARE\OEM\Metadata").GetValue("Brand");
+                    key2 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32).OpenSubKey(@"SOFTWARE\OEM\Metadata");
+                    value = key2.GetValue("Brand");
                 }
                 catch (Exception RegistryEx2)
                 {
@@ -184,14 +186,18 @@ namespace IDCard
             {
                 try
                 {
-                    key3 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-                    value = key3.OpenSubKey(@"SOFTWARE\OEM\Metadata").GetValue("Brand");
+                    key3 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64).OpenSubKey(@"SOFTWARE\OEM\Metadata");
+                    value = key3.GetValue("Brand");
                 }
                 catch (Exception RegistryEx3)
                 {
                     LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, RegistryEx3.ToString(), String.Empty);
                     value = null;
                 }
+            }
+            foreach (RegistryKey key in new RegistryKey[] { key1, key2, key3 })
+            {
+                if (key != null) { key.Close(); }
             }
             try
             {
@@ -463,6 +469,7 @@ namespace IDCard
             if (IsGuest())
             {
                 this.Close();
+                return;
             }
             LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, "Program Start", String.Empty);            
             DataLoading();
@@ -1098,6 +1105,7 @@ namespace IDCard
             {
                 IntPtr hdc = GetDC(IntPtr.Zero);
                 double Value = GetDeviceCaps(hdc, LOGPIXELSX);
+                ReleaseDC(IntPtr.Zero, hdc);
                 //http://msdn.microsoft.com/en-us/library/dd144877%28VS.85%29.aspx
                 if (Value <= 96)
                 {

@@ -21,6 +21,7 @@ namespace IDCard
         {
             // thread is ending release and dispose the mutex.
             ReleaseMutex();
+            singleInstMutex.Dispose();
             // this prevent * this * object formbeing put in the finalisation queue.
             GC.SuppressFinalize(this);
 

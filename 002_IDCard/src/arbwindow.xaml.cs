@@ -26,6 +26,8 @@ namespace IDCard
         static extern int GetDeviceCaps(IntPtr hdc, int Index);
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         static extern IntPtr GetDC(IntPtr Hwnd);
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        static extern int ReleaseDC(IntPtr Hwnd, IntPtr hdc);
 
         public const int WM_SIZE = 5;//視窗縮放
         /// <summary>
@@ -47,7 +49,7 @@ namespace IDCard
             InitializeComponent();
             // IsGuest runs after InitializeComponent, because its message box takes this window as
             // owner.
-            if (IsGuest()) { Close(); }
+            if (IsGuest()) { Close(); return; }
             // The code 5 and the empty arguments match every other LogtoFile call in this window.
             LogtoFile.WriteLog("", 5, "Program Start", "");
             DataLoading();
@@ -623,9 +625,9 @@ namespace IDCard
         //取得System DPI值
         public int GetDPI()
         {
-            // The screen DC from GetDC is not released here.
             IntPtr desktop = GetDC(IntPtr.Zero);
             double x = GetDeviceCaps(desktop, LOGPIXELSX);
+            ReleaseDC(IntPtr.Zero, desktop);
             if (x <= 96.0)
                 return 96;
             else if (x <= 120.0 && x > 96.0)

@@ -106,12 +106,12 @@ namespace updater.misc
                 luid = 0;
                 if (!OpenProcessToken(GetCurrentProcess(), TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, ref htok))
                 {
-                    return GetLastError();
+                    return (UInt32)Marshal.GetLastWin32Error();
                 }
                 if (!LookupPrivilegeValue(null, SE_SYSTEM_ENVIRONMENT_NAME, ref luid))
                 {
                     FUB.CloseHandle(htok);
-                    return GetLastError();
+                    return (UInt32)Marshal.GetLastWin32Error();
                 }
                 tp.Count = 1;
                 tp.Luid = luid;
@@ -119,7 +119,7 @@ namespace updater.misc
                 if (!AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero))
                 {
                     FUB.CloseHandle(htok);
-                    return GetLastError();
+                    return (UInt32)Marshal.GetLastWin32Error();
                 }
                 FUB.CloseHandle(htok);
                 rtvFlag = 0x0;
@@ -149,10 +149,10 @@ namespace updater.misc
                 {
                     UInt32 errCode = 0x0;
                     FUB.GetFirmwareEnvironmentVariable("", "{00000000-0000-0000-0000-000000000000}", IntPtr.Zero, 0);
-                    // The last error must be read straight after the probe, before another API
-                    // call overwrites it. Error 1 means the firmware has no variable support, that
-                    // is, legacy BIOS; any other outcome is taken as UEFI.
-                    errCode = FUB.GetLastError();
+                    // The probe's last error, saved by the marshaller right after the call, before
+                    // the runtime can overwrite it. Error 1 means the firmware has no variable
+                    // support, that is, legacy BIOS; any other outcome is taken as UEFI.
+                    errCode = (UInt32)Marshal.GetLastWin32Error();
                     if (0x00000001 == errCode)
                     {
                         isUEFI = false;
@@ -220,15 +220,20 @@ namespace updater.misc
                 {
                     LogtoFile.WriteLog("", 5, "isUEFI == false", "");
                     // 3 is OPEN_EXISTING. Opening a physical drive for reading normally requires
-                    // administrator rights.
-                    IntPtr handle = CreateFile("\\\\.\\physicaldrive0", GENERIC_READ, FILE_SHARE_READ, IntPtr.Zero, 3, (uint)0, IntPtr.Zero);
+                    // administrator rights, and sharing writes, since the system has the disk open.
+                    IntPtr handle = CreateFile("\\\\.\\physicaldrive0", GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, 3, (uint)0, IntPtr.Zero);
                     byte[] bufByte = new byte[512];
                     uint len = 0;
                     // Raw disk reads must start and end on sector boundaries. The offset 0x2000
                     // (8192) and the 512-byte length are both multiples of 512.
                     SetFilePointer(handle, 0x2000, IntPtr.Zero, FILE_BEGIN);
-                    ReadFile(handle, bufByte, 512, ref len, IntPtr.Zero);
+                    bool isRead = handle != new IntPtr(INVALID_HANDLE_VALUE) && ReadFile(handle, bufByte, 512, ref len, IntPtr.Zero);
                     FUB.CloseHandle(handle);
+                    // A disk that could not be opened or read is an ERROR, not an empty record.
+                    if (!isRead)
+                    {
+                        throw new System.IO.IOException("physicaldrive0 could not be read");
+                    }
 
                     //Copy to String
                     fubString = FUB.readToNull(bufByte);

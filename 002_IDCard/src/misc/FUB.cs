@@ -15,6 +15,8 @@ namespace IDCard.misc
         private const Int16 INVALID_HANDLE_VALUE = -1;
         private const UInt32 GENERIC_READ = 0x80000000;
         private const UInt32 GENERIC_WRITE = 0x40000000;
+        private const UInt32 FILE_SHARE_READ = 0x00000001;
+        private const UInt32 FILE_SHARE_WRITE = 0x00000002;
         private const UInt32 CREATE_NEW = 1;
         private const UInt32 CREATE_ALWAYS = 2;
         private const UInt32 OPEN_EXISTING = 3;
@@ -127,13 +129,13 @@ namespace IDCard.misc
                             TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY,
                             ref hToken))
                 {
-                    return GetLastError();
+                    return (UInt32)Marshal.GetLastWin32Error();
                 }
                 if (false ==
                 LookupPrivilegeValue(null, SE_SYSTEM_ENVIRONMENT_NAME, ref pluid))
                 {
                     CloseHandle(hToken);
-                    return GetLastError();
+                    return (UInt32)Marshal.GetLastWin32Error();
                 }
                 TokPriv1Luid tokprv;
                 tokprv.Count = 1;
@@ -143,7 +145,7 @@ namespace IDCard.misc
                 AdjustTokenPrivileges(hToken, false, ref tokprv, 0, IntPtr.Zero, IntPtr.Zero))
                 {
                     CloseHandle(hToken);
-                    return GetLastError();
+                    return (UInt32)Marshal.GetLastWin32Error();
                 }
                 CloseHandle(hToken);
                 ret = 0;
@@ -176,7 +178,8 @@ namespace IDCard.misc
                         IntPtr.Zero,
                         0
                         );
-                    UInt32 uResult = GetLastError();
+                    // The probe's own last error, which the marshaller saved right after the call.
+                    UInt32 uResult = (UInt32)Marshal.GetLastWin32Error();
 
                     // Only ERROR_INVALID_FUNCTION counts as legacy BIOS, meaning the firmware has
                     // no variable service. Any other code, even a failure, selects the UEFI path.
@@ -254,15 +257,21 @@ namespace IDCard.misc
                     LogtoFile.WriteLog("", 5, "isUEFI == false", "");
 
                     //bios mode
-                    IntPtr hFile = CreateFile("\\\\.\\physicaldrive0", GENERIC_READ, 0, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
+                    // The system has the disk open, so the open must share reads and writes.
+                    IntPtr hFile = CreateFile("\\\\.\\physicaldrive0", GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                     Byte[] ucBuffer = new byte[512];
                     UInt32 uLength = 0;
                     // 0x2000 is byte 8192, the start of sector 16 on 512-byte sectors. Raw-disk
                     // reads need sector-aligned offsets and lengths, so keep both the offset and
                     // 0x200 multiples of the sector size.
                     SetFilePointer(hFile, 0x2000, IntPtr.Zero, FILE_BEGIN);
-                    ReadFile(hFile, ucBuffer, 0x200, ref uLength, IntPtr.Zero);
+                    Boolean isRead = hFile != new IntPtr(INVALID_HANDLE_VALUE) && ReadFile(hFile, ucBuffer, 0x200, ref uLength, IntPtr.Zero);
                     CloseHandle(hFile);
+                    // A disk that could not be opened or read is an ERROR, not an empty record.
+                    if (!isRead)
+                    {
+                        throw new System.IO.IOException("physicaldrive0 could not be read");
+                    }
                     FUBDLRString = readToNull(ucBuffer);
                     // The same normalisation and checks as the UEFI path, so both sources produce
                     // the same forms.
