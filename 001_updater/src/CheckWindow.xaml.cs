@@ -79,12 +79,13 @@ namespace updater
             }
             catch (Exception ) { return IntPtr.Zero; }
         }
+
+        private int imgDPI = 96;
+
         /// <summary>
         /// DPI selects the image set. 200, 144 and 120 have their own sets; any other value,
         /// including the default 96, uses the 96 set.
         /// </summary>
-        private int imgDPI = 96;
-
         public CheckWindow(int DPI = 96)
         {
             InitializeComponent();

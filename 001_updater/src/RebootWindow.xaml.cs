@@ -129,12 +129,12 @@ namespace updater
             but_reboot_later.Style = bt_style;
         }
 
+        private int imgDPI = 96;
+
         /// <summary>
         /// REBOOT picks the description text: true selects RebootDes, false selects ShutdownDes.
         /// Images are loaded after InitializeComponent because named elements are null before it.
         /// </summary>
-        private int imgDPI = 96;
-
         public RebootWindow(int DPI = 96, bool REBOOT=true)
         {
             InitializeComponent();

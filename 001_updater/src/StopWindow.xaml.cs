@@ -82,12 +82,12 @@ namespace updater
         public event StopCompletedHandler StopCompleted;
         #endregion
 
+        private int imgDPI = 96;
+
         /// <summary>
         /// Named elements exist only after InitializeComponent, so images and styles are loaded
         /// after it. DPI defaults to 96.
         /// </summary>
-        private int imgDPI = 96;
-
         public StopWindow(int DPI=96)
         {
             InitializeComponent();
