@@ -34,7 +34,7 @@ namespace updater
                 }
                 catch (Exception e)
                 {
-                    LogtoFile.WriteLog("", 5, e.ToString(), "ALUGAReport()");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "ALUGAReport()");
                 }
             });
         }

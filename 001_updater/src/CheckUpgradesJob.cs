@@ -81,7 +81,7 @@ namespace updater
 			}
 			catch ( NotSupportedException e )
 			{
-				updater.misc.LogtoFile.WriteLog( "", 5, e.ToString(), "" );
+				updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, e.ToString(), "" );
 
 				try
 				{
@@ -89,7 +89,7 @@ namespace updater
 				}
 				catch ( Exception ee )
 				{
-					updater.misc.LogtoFile.WriteLog( "", 5, ee.ToString(), "" );
+					updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, ee.ToString(), "" );
 				}
 			}
 		}
@@ -131,7 +131,7 @@ namespace updater
 				}
 				catch ( Exception e )
 				{
-					updater.misc.LogtoFile.WriteLog( "", 5, e.ToString(), "" );
+					updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, e.ToString(), "" );
 				}
 			}
 		}
@@ -141,12 +141,12 @@ namespace updater
 			GetDriverXML driverXMLGetter = new GetDriverXML();
 			driverXMLGetter.EventParse += new GetDriverXML.GetLAndParseXMLHandler( GetManifestCallBack );
 
-			updater.misc.LogtoFile.WriteLog( "", 5, "rdy to call CheckForUpdate()", "" );
+			updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, "rdy to call CheckForUpdate()", "" );
 			// A result of -1 cancels the token, so the SignalAndWait below throws instead of
 			// blocking.
 			if ( driverXMLGetter.CheckForUpdate( remotePath, localPath ) == -1 )
 			{
-				updater.misc.LogtoFile.WriteLog( "", 5, "CheckForUpdate() return -1", "" );
+				updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, "CheckForUpdate() return -1", "" );
 				try
 				{
 					checkUpgradesCancellationTokenSource.Cancel();
@@ -154,10 +154,10 @@ namespace updater
 				}
 				catch ( Exception e )
 				{
-					updater.misc.LogtoFile.WriteLog( "", 5, e.ToString(), "" );
+					updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, e.ToString(), "" );
 				}
 			}
-			updater.misc.LogtoFile.WriteLog( "", 5, "CheckForUpdate() ok, wait callback", "" );
+			updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, "CheckForUpdate() ok, wait callback", "" );
 
 			try
 			{
@@ -167,7 +167,7 @@ namespace updater
 			}
 			catch (Exception e)
 			{
-				updater.misc.LogtoFile.WriteLog( "", 5, e.ToString(), "" );
+				updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, e.ToString(), "" );
 			}
 			finally
 			{
@@ -218,7 +218,7 @@ namespace updater
 			{
 				UpdaterEnvironment.IsLastCheckStatusGood = false;
 
-				updater.misc.LogtoFile.WriteLog( "", 5, "Error: " + e.errCode.ToString(), "" );
+				updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, "Error: " + e.errCode.ToString(), "" );
 
 				try
 				{
@@ -228,7 +228,7 @@ namespace updater
 				}
 				catch ( Exception ee )
 				{
-					updater.misc.LogtoFile.WriteLog( "", 5, ee.ToString(), "" );
+					updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, ee.ToString(), "" );
 				}
 
 				return;
@@ -253,7 +253,7 @@ namespace updater
 			}
 			catch ( Exception ex )
 			{
-				updater.misc.LogtoFile.WriteLog( "", 5, ex.ToString(), "" );
+				updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, ex.ToString(), "" );
 			}
 
 			UpdaterEnvironment.XmlMutex.ReleaseMutex();
@@ -269,7 +269,7 @@ namespace updater
 			}
 			catch ( Exception ex )
 			{
-				updater.misc.LogtoFile.WriteLog( "", 5, ex.ToString(), "" );
+				updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, ex.ToString(), "" );
 			}
 
 			// Drops manifest items whose Guid matches an INSTALLED or POST package with a
@@ -314,7 +314,7 @@ namespace updater
 			}
 			catch (Exception ex)
 			{
-				updater.misc.LogtoFile.WriteLog( "", 5, ex.ToString(), "" );
+				updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, ex.ToString(), "" );
 			}
 		}
 
@@ -324,7 +324,7 @@ namespace updater
 		/// </summary>
 		void ItemDiagnoseCompleted( UpgradeItem.DiagnoseCompletedEventArgs e )
 		{
-			updater.misc.LogtoFile.WriteLog( "", 5, "item: " + e.ObjId, "" );
+			updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, "item: " + e.ObjId, "" );
 			if ( e.ErrorCode != UpgradeItem.DiagnoseErrorCode.SUCCESSGOOD )
 			{
 				if ( e.ErrorCode == UpgradeItem.DiagnoseErrorCode.FAILED )

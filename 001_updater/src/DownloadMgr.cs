@@ -76,7 +76,7 @@ namespace updater
 		public DownloadMgr()
 		{
 			referenceObj = Guid.NewGuid();
-			LogtoFile.WriteLog("", 5, "referenceObj: " + referenceObj.ToString(), "");
+			LogtoFile.WriteLog("", (int)LogLevel.ERROR, "referenceObj: " + referenceObj.ToString(), "");
 		}
 
 		/// <summary>
@@ -122,7 +122,7 @@ namespace updater
             }
             catch (NotSupportedException e)
             { 
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
                 
                 // alternatively
                 try
@@ -132,7 +132,7 @@ namespace updater
                 }
                 catch (Exception E)
                 {
-                    LogtoFile.WriteLog("", 5, E.ToString(), "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, E.ToString(), "");
                     return -1;
                 }
             }
@@ -168,13 +168,13 @@ namespace updater
             try
             {
                 // 1) creat local bits_tmp/tmp.zip for downloading fixpack
-                LogtoFile.WriteLog("", 5, "@DownloadFile System.IO.Directory.CreateDirectory(localpath);", "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, "@DownloadFile System.IO.Directory.CreateDirectory(localpath);", "");
                 System.IO.Directory.CreateDirectory(BITSTempFolder);
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, "@DownloadFile exception System.IO.Directory.CreateDirectory(localpath);", "");
-                LogtoFile.WriteLog("", 5, e.ToString(), "DownloadFile()");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, "@DownloadFile exception System.IO.Directory.CreateDirectory(localpath);", "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "DownloadFile()");
                 this.CallError();
                 return -1;
             }
@@ -209,14 +209,14 @@ namespace updater
 					}
 					catch(Exception)
 					{
-						LogtoFile.WriteLog("", 5, "BITS enumerate failed", "DownloadFile()");
+						LogtoFile.WriteLog("", (int)LogLevel.ERROR, "BITS enumerate failed", "DownloadFile()");
 					}
                }
 
 				if (dojob != null	&&	dojob.State == JobState.Suspended)
 				{
 					// 3) If job is suspended, resume the job
-					LogtoFile.WriteLog("", 5, "BITS job state is Suspended", "DownloadFile()");
+					LogtoFile.WriteLog("", (int)LogLevel.ERROR, "BITS job state is Suspended", "DownloadFile()");
 					dojob.Resume();
 				}
 				else if (dojob == null)
@@ -228,7 +228,7 @@ namespace updater
 						new updater.Launcher();
 						if (File.Exists(FpEXLocalFilePath) == false)
 						{
-							LogtoFile.WriteLog("", 5, FpEXLocalFilePath + "not exist!", "DownloadFile()");
+							LogtoFile.WriteLog("", (int)LogLevel.ERROR, FpEXLocalFilePath + "not exist!", "DownloadFile()");
 							this.CallError();
 							return -1;
 						}
@@ -286,7 +286,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
 
             return list.ToArray();
@@ -304,7 +304,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
             return Cipher;
         }
@@ -371,7 +371,7 @@ namespace updater
 						else
 						{
 							dojob.Cancel();
-							LogtoFile.WriteLog("", 5, "BITS temp file not exists, job canceled", "checkJobState()");
+							LogtoFile.WriteLog("", (int)LogLevel.ERROR, "BITS temp file not exists, job canceled", "checkJobState()");
 							this.CallError();
 						}
                         check = false;
@@ -425,7 +425,7 @@ namespace updater
                     }
                     catch (Exception)
                     {
-                        LogtoFile.WriteLog("", 5, "BITS enumerate failed", "CancelDownload");
+                        LogtoFile.WriteLog("", (int)LogLevel.ERROR, "BITS enumerate failed", "CancelDownload");
                         return -1;
                     }
                 }
@@ -534,7 +534,7 @@ namespace updater
 				catch(ApplicationException e)
 				{
 					CallError();
-					LogtoFile.WriteLog("", 5, e.ToString(), "");
+					LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
 					return;
 				}
 				finally
@@ -553,8 +553,8 @@ namespace updater
 				catch (Exception e)
 				{
 					CallError();
-					LogtoFile.WriteLog("", 5, "Copy" + BITSTempFolder + "to" + localFolder + "failed!", "ProcessFile()");
-					LogtoFile.WriteLog("", 5, e.ToString(), "ProcessFile()");
+					LogtoFile.WriteLog("", (int)LogLevel.ERROR, "Copy" + BITSTempFolder + "to" + localFolder + "failed!", "ProcessFile()");
+					LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "ProcessFile()");
 					return;
 				}
 
@@ -565,15 +565,15 @@ namespace updater
                 }
                 catch (Exception e)
                 {
-                    LogtoFile.WriteLog("", 5, "Delete" + BITSTempFolder + "failed!", "ProcessFile()");
-                    LogtoFile.WriteLog("", 5, e.ToString(), "ProcessFile()");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, "Delete" + BITSTempFolder + "failed!", "ProcessFile()");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "ProcessFile()");
                 }
 				DownloadEvent(new NotifyMgrArgs(DownloadMgrReturnCode.JOBCOMPLETE, fileLength, localFolder));
 			}
 			else
 			{
 				CallError();
-				LogtoFile.WriteLog("", 5, "File not exists", "");
+				LogtoFile.WriteLog("", (int)LogLevel.ERROR, "File not exists", "");
 			}
 		}
 

@@ -188,19 +188,19 @@ namespace updater
                 req.Method = "GET";
 
                 //start the asynchronous request
-                LogtoFile.WriteLog(string.Empty, 5, "call BeginGetResponse", "GetPlatformInfo()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "call BeginGetResponse", "GetPlatformInfo()");
                 req.BeginGetResponse(new AsyncCallback(RespCallback), rsRequestState);
 
                 return 0; //success
             }
             catch (WebException ex)
             {
-                LogtoFile.WriteLog("exception: ", 5, ex.ToString(), "GetPlatformInfo()");
+                LogtoFile.WriteLog("exception: ", (int)LogLevel.ERROR, ex.ToString(), "GetPlatformInfo()");
                 return -1; //fail
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("exception: ", 5, ex.ToString(), "GetPlatformInfo()");
+                LogtoFile.WriteLog("exception: ", (int)LogLevel.ERROR, ex.ToString(), "GetPlatformInfo()");
                 return -1; //fail
             }
 
@@ -211,7 +211,7 @@ namespace updater
 
         private void RespCallback(IAsyncResult ar)
         {
-            LogtoFile.WriteLog(string.Empty, 5, "Enter RespCallback", "RespCallback()");
+            LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "Enter RespCallback", "RespCallback()");
             RequestState rs = null;
             HttpWebResponse resp = null; 
             Stream responseStream = null;
@@ -231,7 +231,7 @@ namespace updater
             {
                 if(resp != null) resp.Close();
                 if (e.Response != null) e.Response.Close();
-                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "RespCallback()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "RespCallback()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
                 return;
             }
@@ -241,7 +241,7 @@ namespace updater
 
             if (status != (int)HttpStatusCode.OK)
             {
-                LogtoFile.WriteLog(string.Empty, 5, "Http error. HttpReturnCode.." + status, "RespCallback()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "Http error. HttpReturnCode.." + status, "RespCallback()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
                 responseStream.Close();
             }
@@ -265,7 +265,7 @@ namespace updater
                 if (resp.Headers.Get("ALURC") == null)
                 {
                     responseStream.Close();
-                    LogtoFile.WriteLog(string.Empty, 5, "ALURC is null ", "RespCallback()");
+                    LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "ALURC is null ", "RespCallback()");
                     EventParse(new GetAndParseXMLArgs(-1, null));    
                     return;
                 }
@@ -277,7 +277,7 @@ namespace updater
                     if (lenth == 0)
                     {
                         responseStream.Close();
-                        LogtoFile.WriteLog(string.Empty, 5, "No content", "RespCallback()");
+                        LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "No content", "RespCallback()");
                         EventParse(new GetAndParseXMLArgs(-1, null));
                         return;
                     }
@@ -293,7 +293,7 @@ namespace updater
                         catch (System.Exception e)
                         {
                             responseStream.Close();
-                            LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "RespCallback()");
+                            LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "RespCallback()");
                             EventParse(new GetAndParseXMLArgs(-1, null));
                             return;
                         }
@@ -325,14 +325,14 @@ namespace updater
                             catch (System.Exception e)
                             {
                                 responseStream.Close();
-                                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "RespCallback()");
+                                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "RespCallback()");
                                 EventParse(new GetAndParseXMLArgs(-1, null));
                                 return;
                             }
                         }
                         else
                         {
-                            LogtoFile.WriteLog(string.Empty, 5, "not gzip file", "RespCallback()");
+                            LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "not gzip file", "RespCallback()");
                             szXmlText = result_str = encoder.GetString(bytes);
                             responseStream.Close();
                             lock (thisLock)
@@ -349,7 +349,7 @@ namespace updater
                     string cPath = _szXmlInfoPath;
                     if (!System.IO.File.Exists(cPath))
                     {
-                        LogtoFile.WriteLog(string.Empty, 5, "File not exists", "RespCallback()");
+                        LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "File not exists", "RespCallback()");
                         EventParse(new GetAndParseXMLArgs(-1, null));
                         return;
                     }
@@ -363,7 +363,7 @@ namespace updater
                     }
                     catch
                     {
-                        LogtoFile.WriteLog(string.Empty, 5, "Read file failed", "RespCallback()");
+                        LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "Read file failed", "RespCallback()");
                         szXmlText = string.Empty;
                         EventParse(new GetAndParseXMLArgs(-1, null));
                         return;
@@ -377,14 +377,14 @@ namespace updater
                 else //other error
                 {
                     String err = resp.Headers["ALURC"].ToString();
-                    LogtoFile.WriteLog(string.Empty, 5, "ALURC: "+err, "RespCallback()");
+                    LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "ALURC: "+err, "RespCallback()");
                     responseStream.Close();
                     EventParse(new GetAndParseXMLArgs(-1, null));
                     return;
                 }
                 if (szXmlText == string.Empty)
                 {
-                    LogtoFile.WriteLog(string.Empty, 5, "The file is empty", "RespCallback()");
+                    LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "The file is empty", "RespCallback()");
                     EventParse(new GetAndParseXMLArgs(-1, null));
                     return;
                 }
@@ -399,7 +399,7 @@ namespace updater
                 }
                 catch (XmlException e)
                 {
-                    LogtoFile.WriteLog(string.Empty, 5, "Load XML failed: " + e, "RespCallback()");
+                    LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "Load XML failed: " + e, "RespCallback()");
                     EventParse(new GetAndParseXMLArgs(-1, null));
                     return;
                 }
@@ -590,21 +590,21 @@ namespace updater
                 catch (ObjectDisposedException e)
                 {
                     if (fileWriter != null) fileWriter.Close();
-                    LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                    LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                     EventParse(new GetAndParseXMLArgs(-1, null));
                     return false;
                 }
                 catch (NotSupportedException e)
                 {
                     if (fileWriter != null) fileWriter.Close();
-                    LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                    LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                     EventParse(new GetAndParseXMLArgs(-1, null));
                     return false;
                 }
                 catch (IOException e)
                 {
                     if (fileWriter != null) fileWriter.Close();
-                    LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                    LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                     EventParse(new GetAndParseXMLArgs(-1, null));
                     return false;
                 }
@@ -616,37 +616,37 @@ namespace updater
             }
             catch (UnauthorizedAccessException e)
             {
-                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
             }
             catch (ArgumentNullException e)
             {
-                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
             }
             catch (ArgumentException e)
             {
-                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
             }
             catch (PathTooLongException e)
             {
-                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
             }
             catch (DirectoryNotFoundException e)
             {
-                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
             }
             catch (IOException e)
             {
-                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
             }
             catch (NotSupportedException e)
             {
-                LogtoFile.WriteLog(string.Empty, 5, e.ToString(), "SaveToFile()");
+                LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, e.ToString(), "SaveToFile()");
                 EventParse(new GetAndParseXMLArgs(-1, null));
             }
             return false;

@@ -42,7 +42,7 @@ namespace updater
             {
                 if (!IsValid(files, pattern))
                 {
-                    LogtoFile.WriteLog("", 5, "Validation failed: " + cmd, "Launch()");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, "Validation failed: " + cmd, "Launch()");
                     return LaunchErrorCode.INVOKEFAILED;
                 }
                 process.StartInfo = new ProcessStartInfo("cmd.exe", "/c \"" + cmd + "\"")
@@ -55,7 +55,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "Launch()");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "Launch()");
                 return LaunchErrorCode.INVOKEFAILED;
             }
 
@@ -78,7 +78,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "WaitForExit()");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "WaitForExit()");
             }
             if (LaunchCompleted != null)
             {

@@ -110,7 +110,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -130,7 +130,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                misc.LogtoFile.WriteLog("", (int)misc.LogtoFile.errorlevel.Error, err.ToString(), "");
+                misc.LogtoFile.WriteLog("", (int)misc.LogLevel.ERROR, err.ToString(), "");
             }
         }
         private void WordSetting()
@@ -249,7 +249,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
         private void GetCheck(Upgrade upgdata)
@@ -356,7 +356,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -383,7 +383,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -455,7 +455,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -468,7 +468,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -512,7 +512,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -572,7 +572,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -588,7 +588,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -698,7 +698,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -738,7 +738,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -806,7 +806,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 
@@ -882,7 +882,7 @@ namespace updater
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", (int)LogtoFile.errorlevel.Error, err.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, err.ToString(), "");
             }
         }
 

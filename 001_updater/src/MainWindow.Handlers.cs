@@ -113,7 +113,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
        
@@ -188,7 +188,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -268,7 +268,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -339,7 +339,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -388,7 +388,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -411,7 +411,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -451,7 +451,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -544,7 +544,7 @@ namespace updater
             }
             catch (Exception errorMsg)
             {
-                LogtoFile.WriteLog("", 5, errorMsg.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, errorMsg.ToString(), "");
             }
         }
 
@@ -565,7 +565,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -790,7 +790,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
         #region  Window_events
@@ -827,7 +827,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
             // Runs even when closing the dialogs throws, so the window still closes.
             base.OnClosing(e);

@@ -66,7 +66,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
             // Reached only after an exception has been logged. It falls back to the 96 artwork,
             // which is the default set.
@@ -390,7 +390,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
 
             try
@@ -399,7 +399,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
 
             try
@@ -411,7 +411,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
 
             try
@@ -420,7 +420,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
 
             try
@@ -429,7 +429,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
 
             try
@@ -438,7 +438,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
 
             // The event hookups come last, after the UI is built. If the CheckUpgradesCompleted
@@ -454,7 +454,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
 
         }
@@ -544,7 +544,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 

@@ -146,7 +146,7 @@ namespace updater
 
                 // Any exception while switching to History is logged, and the tab switch stops at
                 // that point.
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 

@@ -158,7 +158,7 @@ namespace updater
       }
       catch (Exception ex)
       {
-        LogtoFile.WriteLog("", 5, ex.ToString(), "MainWindow");
+        LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "MainWindow");
       }
     }
 
@@ -191,7 +191,7 @@ namespace updater
       }
       catch (Exception ex)
       {
-        LogtoFile.WriteLog("", 5, ex.ToString(), "MainWindow");
+        LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "MainWindow");
       }
     }
   }

@@ -138,7 +138,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
             // This runs after labLoading, so the white underline set here replaces the blue one
             // and is what text_install ends up with. It still runs when the first block failed and
@@ -155,7 +155,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -190,7 +190,7 @@ namespace updater
                     // neither stays on top nor takes focus.
                     if (ScreenWidth <= width && ScreenHeight <= height)
                     {
-                        LogtoFile.WriteLog("", 5, "Full screen detected.", "");
+                        LogtoFile.WriteLog("", (int)LogLevel.ERROR, "Full screen detected.", "");
                         Topmost = false;
                         ShowActivated = false;
                     }
@@ -198,7 +198,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -247,7 +247,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
 
         }

@@ -69,7 +69,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "SendReport()");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "SendReport()");
             }
         }
     }

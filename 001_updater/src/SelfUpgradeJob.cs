@@ -87,7 +87,7 @@ namespace updater
 			}
 			catch (Exception e)
 			{
-				misc.LogtoFile.WriteLog("", 5, e.ToString(), "");
+				misc.LogtoFile.WriteLog("", (int)misc.LogLevel.ERROR, e.ToString(), "");
 			}
 
 			return files.ToArray();
@@ -107,7 +107,7 @@ namespace updater
 			}
 			catch (Exception e)
 			{
-				misc.LogtoFile.WriteLog("", 5, e.ToString(), "");
+				misc.LogtoFile.WriteLog("", (int)misc.LogLevel.ERROR, e.ToString(), "");
 			}
 
 			return str;
@@ -128,7 +128,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                misc.LogtoFile.WriteLog("", 5, e.ToString(), "");
+                misc.LogtoFile.WriteLog("", (int)misc.LogLevel.ERROR, e.ToString(), "");
             }
             return version;
         }

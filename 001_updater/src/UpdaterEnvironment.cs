@@ -60,7 +60,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
         }
 
@@ -195,7 +195,7 @@ namespace updater
                 }
                 catch (Exception ex)
                 {
-                    LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
                 }
                 finally
                 {
@@ -228,7 +228,7 @@ namespace updater
                 }
                 catch (Exception ex)
                 {
-                    LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
                     return string.Empty;
                 }
             }
@@ -254,7 +254,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
             }
             return value;
         }
@@ -284,7 +284,7 @@ namespace updater
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
                 return defaultValue;
             }
         }

@@ -347,7 +347,7 @@ namespace updater
 				}
 				catch ( Exception e )
 				{
-					updater.misc.LogtoFile.WriteLog( "", 5, e.ToString(), "" );
+					updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, e.ToString(), "" );
 				}
 
 				UpdaterEnvironment.XmlMutex.ReleaseMutex();
@@ -367,7 +367,7 @@ namespace updater
 				}
 				catch ( Exception e )
 				{
-					updater.misc.LogtoFile.WriteLog( "", 5, e.ToString(), "" );
+					updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, e.ToString(), "" );
 				}
 
 			return hiddenHistoryUpgrade;
@@ -392,7 +392,7 @@ namespace updater
 			}
 			catch ( Exception e )
 			{
-				updater.misc.LogtoFile.WriteLog( "", 5, e.ToString(), "" );
+				updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, e.ToString(), "" );
 			}
 
 			UpdaterEnvironment.XmlMutex.ReleaseMutex();
@@ -418,7 +418,7 @@ namespace updater
 			}
 			catch ( Exception e )
 			{
-				updater.misc.LogtoFile.WriteLog( "", 5, e.ToString(), "" );
+				updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, e.ToString(), "" );
 			}
 
 			return upgradeHistoryUpgrade;

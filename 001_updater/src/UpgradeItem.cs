@@ -746,7 +746,7 @@ namespace updater
                 }
                 catch (Exception ex)
                 {
-                    LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
                 }
             }
 
@@ -1031,7 +1031,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
             UpdaterEnvironment.XmlMutex.ReleaseMutex();
         }
@@ -1216,7 +1216,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
             UpdaterEnvironment.XmlMutex.ReleaseMutex();
         }
@@ -1567,7 +1567,7 @@ namespace updater
                 }
                 catch (Exception e)
                 {
-                    LogtoFile.WriteLog("", 5, e.ToString(), "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
                     fileSizeInteger = 0;
                 }
                 return fileSizeInteger;
@@ -1702,7 +1702,7 @@ namespace updater
                 }
                 catch (Exception e)
                 {
-                    LogtoFile.WriteLog("", 5, e.ToString(), "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
                     tempGuid = Guid.Empty;
                 }
                 return tempGuid;
@@ -1758,7 +1758,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
 
             return value;
@@ -1788,7 +1788,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
             return value; 
         }
@@ -1813,7 +1813,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
             
             return pathStrings.ToArray();
@@ -1833,7 +1833,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
             return value;
         }
@@ -1854,7 +1854,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
 
             return pathStrings.ToArray();
@@ -1872,7 +1872,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
             return value;
         }
@@ -1888,7 +1888,7 @@ namespace updater
             }
             catch (Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
             return value;
         }
@@ -1906,7 +1906,7 @@ namespace updater
             }
             catch(Exception e)
             {
-                LogtoFile.WriteLog("", 5, e.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
             return value;
         }
@@ -1938,7 +1938,7 @@ namespace updater
                 }
                 catch(Exception e)
                 {
-                    LogtoFile.WriteLog("", 5, e.ToString(), "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
                     return string.Empty;
                 }
                 
@@ -2007,7 +2007,7 @@ namespace updater
                 }
                 catch(Exception e)
                 {
-                    LogtoFile.WriteLog("", 5, e.ToString(), "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
                     return string.Empty;
                 }
                 

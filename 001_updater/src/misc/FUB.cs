@@ -126,7 +126,7 @@ namespace updater.misc
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
                 rtvFlag = 0xFFFFFFFF;
             }
             return rtvFlag;
@@ -169,7 +169,7 @@ namespace updater.misc
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (int)LogLevel.ERROR, ex.ToString(), "");
                 isUEFI = false;
             }
             if (true == isUEFI)
@@ -177,7 +177,7 @@ namespace updater.misc
                 //UEFI Mode!!
                 try
                 {
-                    LogtoFile.WriteLog("", 5, "isUEFI == true", "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, "isUEFI == true", "");
                     byte[] regByte = new byte[512];
                     // AllocHGlobal does not zero memory, so zeros are copied in first. Any bytes
                     // the firmware does not write then read back as zero and are dropped by
@@ -218,7 +218,7 @@ namespace updater.misc
                 //Legacy BIOS Mode!!
                 try
                 {
-                    LogtoFile.WriteLog("", 5, "isUEFI == false", "");
+                    LogtoFile.WriteLog("", (int)LogLevel.ERROR, "isUEFI == false", "");
                     // 3 is OPEN_EXISTING. Opening a physical drive for reading normally requires
                     // administrator rights, and sharing writes, since the system has the disk open.
                     IntPtr handle = CreateFile("\\\\.\\physicaldrive0", GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, 3, (uint)0, IntPtr.Zero);
@@ -252,7 +252,7 @@ namespace updater.misc
                     fubString = "[FUB],FUB=" + FUB.ErrorFubdlr + ",";
                 }
             }
-            LogtoFile.WriteLog("", 5, "FUBDLRString = " + fubString, "");
+            LogtoFile.WriteLog("", (int)LogLevel.ERROR, "FUBDLRString = " + fubString, "");
             return fubString;
         }
     }

@@ -5,7 +5,6 @@ namespace updater.misc
     /// </summary>
     class LogtoFile : IDCard.misc.LogtoFile
     {
-        public enum errorlevel { Error = 5 }
     }
 
     enum LogLevel { INFO = 1, ERROR = 5 }
