@@ -253,7 +253,7 @@ namespace tests
             int events = 0;
             item.DownloadEvent += e => Interlocked.Increment(ref events);
             item.Download();
-            item.CancelDowload();
+            item.CancelDownload();
             Thread.Sleep(3000);
             Assert.Equal(0, events);
         }

@@ -50,10 +50,10 @@ namespace updater
         public AdminReqWindow()
         {
             InitializeComponent();
-            ButtonStyeLoading();
+            ButtonStyleLoading();
         }
         //不同品牌的按钮样式不同
-        private void ButtonStyeLoading()
+        private void ButtonStyleLoading()
         {
             // Any brand not matched below keeps this default style, and TelmeTix shares the
             // Founder style. FindResource throws if a key is missing.

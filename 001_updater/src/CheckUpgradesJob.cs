@@ -139,7 +139,7 @@ namespace updater
 		void Worker( object obj )
 		{
 			GetDriverXML driverXMLGetter = new GetDriverXML();
-			driverXMLGetter.EventParse += new GetDriverXML.GetLAndParseXMLHandler( GetManifestCallBack );
+			driverXMLGetter.EventParse += new GetDriverXML.GetAndParseXMLHandler( GetManifestCallBack );
 
 			updater.misc.LogtoFile.WriteLog( "", (int)updater.misc.LogLevel.ERROR, "rdy to call CheckForUpdate()", "" );
 			// A result of -1 cancels the token, so the SignalAndWait below throws instead of

@@ -101,7 +101,7 @@ namespace updater
         {
             // The close image's hover and press art come from the same set.
             imgDPI = (DPI == 200 || DPI == 144 || DPI == 120) ? DPI : 96;
-            Style buttonStyle96 = (Style)(this.FindResource("ButtonStyle_alririo"));
+            Style buttonStyle = (Style)(this.FindResource("ButtonStyle_alririo"));
             if (DPI == 200)
             {
                 this.bgImg.Source = new BitmapImage(new Uri("/updater;component/Images200/dialog/dialog_bg_200.png", UriKind.Relative));
@@ -109,19 +109,19 @@ namespace updater
                 this.closeImg.Source = new BitmapImage(new Uri("/updater;component/Images200/close_btn_dialog/btn_close02_n.png", UriKind.Relative));
                 if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Founder)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder200"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder200"));
                 }
                 else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Gateway)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_Gateway200"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_Gateway200"));
                 }
                 else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.TelmeTix)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder200"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder200"));
                 }
                 else
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_alririo200"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_alririo200"));
                 }
             }
             else if (DPI == 144)
@@ -131,19 +131,19 @@ namespace updater
                 this.closeImg.Source = new BitmapImage(new Uri("/updater;component/Images144/close_btn_dialog/btn_close02_n.png", UriKind.Relative));
                 if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Founder)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder144"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder144"));
                 }
                 else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Gateway)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_Gateway144"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_Gateway144"));
                 }
                 else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.TelmeTix)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder144"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder144"));
                 }
                 else
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_alririo144"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_alririo144"));
                 }
             }
             else if (DPI == 120)
@@ -153,19 +153,19 @@ namespace updater
                 this.closeImg.Source = new BitmapImage(new Uri("/updater;component/Images120/close_btn_dialog/btn_close02_n.png", UriKind.Relative));
                 if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Founder)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder120"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder120"));
                 }
                 else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Gateway)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_Gateway120"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_Gateway120"));
                 }
                 else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.TelmeTix)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder120"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder120"));
                 }
                 else
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_alririo120"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_alririo120"));
                 }
             }
             else
@@ -175,43 +175,43 @@ namespace updater
                 this.closeImg.Source = new BitmapImage(new Uri("/updater;component/Images96/close_btn_dialog/btn_close02_n.png", UriKind.Relative));
                 if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Founder)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder"));
                 }
                 else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Gateway)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_Gateway"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_Gateway"));
                 }
                 else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.TelmeTix)
                 {
-                    buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder"));
+                    buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder"));
                 }
                 else
                 {
-                   buttonStyle96 = (Style)(this.FindResource("ButtonStyle_alririo"));
+                   buttonStyle = (Style)(this.FindResource("ButtonStyle_alririo"));
                 }
             }
-            this.but_check_stop.Style = buttonStyle96;
+            this.but_check_stop.Style = buttonStyle;
         }
         /// <summary>
         /// Makes the same brand choice as ImgLoading, but always uses the unsuffixed keys whatever
         /// the DPI. The first lookup remains the result for unlisted brands.
         /// </summary>
-        void ButtonStyeLoading()
+        void ButtonStyleLoading()
         {
-            Style buttonStyle96 = (Style)(this.FindResource("ButtonStyle_alririo"));
+            Style buttonStyle = (Style)(this.FindResource("ButtonStyle_alririo"));
             if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Founder)
             {
-                buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder"));
+                buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder"));
             }
             else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Gateway)
             {
-                buttonStyle96 = (Style)(this.FindResource("ButtonStyle_Gateway"));
+                buttonStyle = (Style)(this.FindResource("ButtonStyle_Gateway"));
             }
             else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.TelmeTix)
             {
-                buttonStyle96 = (Style)(this.FindResource("ButtonStyle_PB_Founder"));
+                buttonStyle = (Style)(this.FindResource("ButtonStyle_PB_Founder"));
             }
-            this.but_check_stop.Style = buttonStyle96;
+            this.but_check_stop.Style = buttonStyle;
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace updater
         /// handle. Its right margin leaves the close image free to receive clicks. DragMove throws
         /// unless the left button is down, hence the check.
         /// </summary>
-        private void lab_drog_MouseDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {

@@ -39,7 +39,7 @@ namespace updater
 		private string localZipName = string.Empty;
 		private string localFolder = string.Empty;
 
-		static ArrayList myAL = new ArrayList();
+		static ArrayList queuedJobs = new ArrayList();
 
 		public class DownloadFileArgs
 		{
@@ -110,9 +110,9 @@ namespace updater
             }
 
 			DownloadJob = new DownloadFileArgs(url, localpath); 
-			lock (myAL) 
+			lock (queuedJobs) 
 			{
-				myAL.Add(DownloadJob);
+				queuedJobs.Add(DownloadJob);
 				
 			}
 
@@ -148,7 +148,7 @@ namespace updater
 			// Each worker takes the job it was queued with, not the last one queued.
 			DownloadFileArgs localJob = (DownloadFileArgs)obj;
 
-			if (myAL.Count > 0 && localJob.url != string.Empty) { DownloadFile(localJob.url, localJob.localpath); }
+			if (queuedJobs.Count > 0 && localJob.url != string.Empty) { DownloadFile(localJob.url, localJob.localpath); }
 
 			mut.ReleaseMutex();
 
@@ -292,21 +292,21 @@ namespace updater
             return list.ToArray();
         }
         private string FpEXLocalFilePath = string.Empty;
-        private string GetfpexCypher()
+        private string GetfpexPattern()
         {
-            string Cipher = string.Empty;
+            string pattern = string.Empty;
             try
             {
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.Load(FpEXLocalFilePath);
-                Cipher = doc.SelectSingleNode("/FixpackExtension/Validation/Pattern").InnerText;
+                pattern = doc.SelectSingleNode("/FixpackExtension/Validation/Pattern").InnerText;
             }
             catch (Exception e)
             {
                 LogtoFile.WriteLog("", (int)LogLevel.ERROR, e.ToString(), "");
             }
-            return Cipher;
+            return pattern;
         }
 
         private void MonitorRunJob(SharpBits.Base.BitsJob dojob)
@@ -397,7 +397,7 @@ namespace updater
         private string BITSTempFolder = string.Empty;
         public int CancelDownload(string url, string localpath)
         {
-            myAL.Clear();
+            queuedJobs.Clear();
             SharpBits.Base.BitsJob dojob = null;
 
             object locker = bitsJobLock;

@@ -26,8 +26,8 @@ namespace updater
         private static string result_str = string.Empty;
         private static System.Globalization.CultureInfo stCultureInfo_enUS = new CultureInfo("en-US", false);
 
-        public delegate void GetLAndParseXMLHandler(GetAndParseXMLArgs e);
-        public event GetLAndParseXMLHandler EventParse;
+        public delegate void GetAndParseXMLHandler(GetAndParseXMLArgs e);
+        public event GetAndParseXMLHandler EventParse;
 
         public const string szClientVersion = "1";
         private const int buffer_size = 100;
@@ -249,11 +249,11 @@ namespace updater
             {
                 if (UpdaterEnvironment.FUBDLR != string.Empty && rs._szLocalPath.Contains("fp.xml")) 
                 {
-                    Analytics thread = new Analytics();
-                    thread.ALUGAReport("FUB", UpdaterEnvironment.Model, "Count", UpdaterEnvironment.GAKeyDim, UpdaterEnvironment.GAShost, UpdaterEnvironment.GASaccount);
-                    Report aaa = new Report();
-                    aaa.AddFPToResult(new Result(string.Empty, string.Empty, "User behavior", string.Empty, "0", "Send FUB at the first boot"));
-                    aaa.SendReport();
+                    Analytics analytics = new Analytics();
+                    analytics.ALUGAReport("FUB", UpdaterEnvironment.Model, "Count", UpdaterEnvironment.GAKeyDim, UpdaterEnvironment.GAShost, UpdaterEnvironment.GASaccount);
+                    Report report = new Report();
+                    report.AddFPToResult(new Result(string.Empty, string.Empty, "User behavior", string.Empty, "0", "Send FUB at the first boot"));
+                    report.SendReport();
                 }
 
                 string szXmlText = string.Empty;
@@ -272,9 +272,8 @@ namespace updater
                 else if (resp.Headers["ALURC"] == "0" || resp.Headers["ALURC"] == "2")
                 {
 
-                    int lenth;
-                    lenth = (int)resp.ContentLength;
-                    if (lenth == 0)
+                    int length = (int)resp.ContentLength;
+                    if (length == 0)
                     {
                         responseStream.Close();
                         LogtoFile.WriteLog(string.Empty, (int)LogLevel.ERROR, "No content", "RespCallback()");
@@ -442,7 +441,7 @@ namespace updater
                 string szCountry = string.Empty;
                 string szR6 = string.Empty;
                 string szR7 = string.Empty;
-                string svR8 = string.Empty;
+                string szR8 = string.Empty;
                 string szR9 = string.Empty;
                 string szServiceTag = string.Empty;
                 XmlNode oNode_Item = oNode_Items.ChildNodes[i];
@@ -528,7 +527,7 @@ namespace updater
                 }
                 if (oNode_Item.Attributes["R8"] != null)
                 {
-                    svR8 = oNode_Item.Attributes["R8"].Value.Trim();
+                    szR8 = oNode_Item.Attributes["R8"].Value.Trim();
                 }
                 if (oNode_Item.Attributes["R9"] != null)
                 {
@@ -559,7 +558,7 @@ namespace updater
                                     szOS,
                                     szR6,
                                     szR7,
-                                    svR8,
+                                    szR8,
                                     szR9);
 
                 {

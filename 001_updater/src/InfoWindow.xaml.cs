@@ -57,7 +57,7 @@ namespace updater
 			// Must run first, because the named elements used by the following calls are created
 			// here.
 			InitializeComponent();
-			ButtonStyeLoading();
+			ButtonStyleLoading();
 			ImgLoading( );
 			txt_info_des.Text = infotext;
 			lab_info_title.Content = "Live Updater";
@@ -86,7 +86,7 @@ namespace updater
 		/// <summary>
 		/// display different style according different branding
 		/// </summary>
-		private void ButtonStyeLoading()
+		private void ButtonStyleLoading()
 		{
 			// FindResource throws when a key is absent, so every key used here must exist in the
 			// resources. Unlisted brands keep the alririo style, and TelmeTix shares the Founder

@@ -23,7 +23,7 @@ namespace updater
         /// the same fields, so a new field must be added to each branch. Otherwise one scaling
         /// leaves that field null, or holding whatever an earlier call put there.
         /// </summary>
-        private void ImgLoading()
+        private void AlririoImg()
         {
             // DPI is matched exactly. Only 200, 144 and 120 get their own folders and styles. Any
             // other value, such as 168 or 192, falls through to the Images96 set in the last

@@ -23,7 +23,7 @@ namespace updater
     {
         private void MultiBrand()
         {
-            // Brands other than these three fall through to ImgLoading.
+            // Brands other than these three fall through to AlririoImg.
             if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Founder)
             {
                 FounderImg();
@@ -38,7 +38,7 @@ namespace updater
             }
             else
             {
-                ImgLoading();
+                AlririoImg();
 
             }
 
@@ -209,7 +209,7 @@ namespace updater
                             Reboot = img,
                             Size = ((int)((Convert.ToInt32(data.R8) / 1048576.0) * 100) / 100.0).ToString() + " MB",
                             Status = "",
-                            Description = data.Desctiption,
+                            Description = data.Description,
                             StatusCode = InstallStatus.UNINSTALL,
                             StatusImg = statusimg,
                             ResultImg = FailImg
@@ -218,11 +218,11 @@ namespace updater
 
                     if (HiddenSelectList != null)
                     {
-                        hickcounter = HiddenSelectList.Count;
+                        hidden_checked_counter = HiddenSelectList.Count;
                     }
                     else
                     {
-                        hickcounter = 0;
+                        hidden_checked_counter = 0;
                     }
 
 
@@ -311,7 +311,7 @@ namespace updater
                             Reboot = img,
                             Size = ((int)((Convert.ToInt32(data.R8) / 1048576.0) * 100) / 100.0).ToString() + " MB",
                             Status = "",
-                            Description = data.Desctiption,
+                            Description = data.Description,
                             StatusCode = InstallStatus.UNINSTALL,
                             StatusImg = statusimg,
                             ResultImg = FailImg
@@ -781,10 +781,10 @@ namespace updater
         private void ToHistoryTab()
         {
             HistoryTab.IsSelected = true;
-            HistoryLoding();
+            HistoryLoading();
         }
 
-        private void HistoryLoding()
+        private void HistoryLoading()
         {
             try
             {

@@ -368,16 +368,16 @@ namespace updater
                         current.Select = cb.IsChecked == true;
                         if (current.Select)
                         {
-                            hickcounter += 1;
+                            hidden_checked_counter += 1;
                         }
                         else
                         {
-                            hickcounter = hickcounter - 1;
+                            hidden_checked_counter = hidden_checked_counter - 1;
                         }
                     }
                 }
-                // Restore is enabled exactly when hickcounter is positive.
-                if (hickcounter > 0)
+                // Restore is enabled exactly when hidden_checked_counter is positive.
+                if (hidden_checked_counter > 0)
                 {
                     but_hidden_restore.IsEnabled = true;
                 }
@@ -475,7 +475,7 @@ namespace updater
                         // unfinished items are cancelled and marked with FailImg.
                         if (FixpackList[i].Select && !downloadeditem.Contains(FixpackList[i].ObjId))
                         {
-                            u.CancelDowload();
+                            u.CancelDownload();
                             // Keeps NumOfInstall equal to the number of items that will still be
                             // installed, which the status text below shows.
                             NumOfInstall--;
@@ -557,7 +557,7 @@ namespace updater
                     if (FixpackList[i].Select && !downloadeditem.Contains(FixpackList[i].ObjId))
                     {
                         UpgradeItem u = (UpgradeItem)upgrade[FixpackList[i].ObjId];
-                        u.CancelDowload();
+                        u.CancelDownload();
                         FixpackList[i].ResultImg = this.FailImg;
                     }
                 }
@@ -647,7 +647,7 @@ namespace updater
             ToMainTab();
         }
 
-        private void lab_drog_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void lab_drag_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // DragMove is called only while the left button is held, since it requires the primary
             // button to be down.

@@ -386,7 +386,7 @@ namespace updater
                 // Runs before the other steps because it sets DPI, which PBImg and the per-DPI
                 // image paths depend on. If it throws before the assignment, DPI keeps its
                 // previous value.
-                ImgLoding();
+                ImgLoading();
             }
             catch (Exception ex)
             {
@@ -425,7 +425,7 @@ namespace updater
 
             try
             {
-                HistoryLoding();
+                HistoryLoading();
             }
             catch (Exception ex)
             {
@@ -463,7 +463,7 @@ namespace updater
         /// Sets DPI and the DPI-specific status icon paths and table header images. DPI 96, 120 and
         /// 144 get their own folders, and every other value, 200 included, gets Images200.
         /// </summary>
-        private void ImgLoding()
+        private void ImgLoading()
         {
 
             DPI = GetDPI();

@@ -340,7 +340,7 @@ namespace updater
                     UpdateListFromRestoreHidden(selFixpack);
 
                     RESTORECLICK = true;
-                    hickcounter = 0;
+                    hidden_checked_counter = 0;
 
                     // Same recount for the hidden list; at zero, Restore is disabled and
                     // RESTORECLICK is cleared.
@@ -348,11 +348,11 @@ namespace updater
                     {
                         if (items.Select == true)
                         {
-                            hickcounter++;
+                            hidden_checked_counter++;
                         }
                     }
 
-                    hidden_select_counter = hickcounter;
+                    hidden_select_counter = hidden_checked_counter;
                     if (hidden_select_counter == 0)
                     {
                         but_hidden_restore.IsEnabled = false;

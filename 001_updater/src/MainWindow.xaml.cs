@@ -54,7 +54,7 @@ namespace updater
     private int hidden_select_counter;
     private bool HIDDENCLICK;
     private bool RESTORECLICK;
-    private int hickcounter = 0;
+    private int hidden_checked_counter = 0;
     /// <summary>
     /// Windows message id sent when a window is resized.
     /// </summary>
@@ -182,7 +182,7 @@ namespace updater
           // choice. Only an explicit true starts the self-upgrade, and then CheckUpdate is not
           // run; null and false both fall through to the normal check.
           if (upgradeWindow.DialogResult.HasValue && upgradeWindow.DialogResult.Value)
-            this.f.StartSelUpgrade();
+            this.f.StartSelfUpgrade();
           else
             this.CheckUpdate();
         }

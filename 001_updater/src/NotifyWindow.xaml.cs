@@ -204,7 +204,7 @@ namespace updater
 
         private void text_install_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Lanuch();
+            Launch();
             Close();
         }
 
@@ -224,7 +224,7 @@ namespace updater
             text_install.TextDecorations = textDecorationCollection;
         }
 
-        private void Lanuch()
+        private void Launch()
         {
             try 
             {
@@ -232,7 +232,7 @@ namespace updater
                 // report is sent.
                 if (f.IsNeedSelfUpgrade())
                 {
-                    f.StartSelUpgrade();
+                    f.StartSelfUpgrade();
                 }
                 else
                 {
@@ -269,7 +269,7 @@ namespace updater
 
         private void MenuItemLaunch_Click(object sender, RoutedEventArgs e)
         {
-            Lanuch();
+            Launch();
             Close();
         }
 

@@ -153,7 +153,7 @@ namespace updater
                 this.txt_reboot_des.Text = des;
             }
         }
-        private void ButtonStyeLoading()
+        private void ButtonStyleLoading()
         {
             System.Windows.Style bt_style = (System.Windows.Style)FindResource("ButtonStyle_alririo");
             if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Founder)
@@ -200,7 +200,7 @@ namespace updater
             closeImg.Source = new System.Windows.Media.Imaging.BitmapImage(resourceUri);
         }
 
-        private void lab_drog_MouseDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // DragMove throws unless the left button is down.
             if (e.LeftButton == MouseButtonState.Pressed)

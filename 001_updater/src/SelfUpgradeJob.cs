@@ -29,13 +29,13 @@ namespace updater
             return false;
         }
 
-		string cypher = string.Empty;
+		string pattern = string.Empty;
 		string executablePath = string.Empty;
 		
         internal SelfUpgradeJob()
 		{
-			// get cypher
-			cypher = GetSelfUpgradeCypher();
+			// get pattern
+			pattern = GetSelfUpgradePattern();
 
 			// get files that must be validated through CMS
 			includedFiles = GetSelfUpgradeIncludedFiles();
@@ -53,7 +53,7 @@ namespace updater
 		{
 			Launcher launcher = new Launcher();
 			
-            UInt32 errcode = (UInt32)launcher.Launch( executablePath, includedFiles, cypher, true );
+            UInt32 errcode = (UInt32)launcher.Launch( executablePath, includedFiles, pattern, true );
 			
             if ( errcode != 0 )
 			{
@@ -93,7 +93,7 @@ namespace updater
 			return files.ToArray();
 		}
 
-		private string GetSelfUpgradeCypher()
+		private string GetSelfUpgradePattern()
 		{
 			string str = string.Empty;
 

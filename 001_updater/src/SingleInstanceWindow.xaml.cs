@@ -50,10 +50,10 @@ namespace updater
         {
             InitializeComponent();
             // This must run after InitializeComponent, which is where but_info_ok is assigned.
-            ButtonStyeLoading();
+            ButtonStyleLoading();
         }
         //button style loading
-        private void ButtonStyeLoading()
+        private void ButtonStyleLoading()
         {
             // Any brand not matched below keeps this default style. Founder and TelmeTix share one
             // style.

@@ -94,7 +94,7 @@ namespace updater
             ImgLoading(DPI);
         }
 
-        private void ButtonStyeLoading()
+        private void ButtonStyleLoading()
         {
             System.Windows.Style bt_style = (System.Windows.Style)FindResource("ButtonStyle_alririo");
             if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Founder)
@@ -236,7 +236,7 @@ namespace updater
             Close();
         }
 
-        private void lab_drog_MouseDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // DragMove throws unless the left button is down, so presses of other buttons are
             // ignored.

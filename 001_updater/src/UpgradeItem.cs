@@ -115,7 +115,7 @@ namespace updater
                 //Asynchronouslly download tasks.
                 DownloadMgr tDownloadMgr = new DownloadMgr();
                 tDownloadMgr.DownloadEvent += DownloadEventFunc;
-                // CancelDowload builds the same URL and directory; keep the two in step.
+                // CancelDownload builds the same URL and directory; keep the two in step.
                 string downloadUrl = this.FPBRemoteFilePath + UpdaterEnvironment.HeaderAlririoMsg + UpdaterEnvironment.SN + "&VER=" + this.Version;
                 int errorCode = tDownloadMgr.DownloadQueue(downloadUrl, this.FPBLocalDirPath);
                 if (errorCode != 0)//DownloadQueue failed
@@ -142,7 +142,7 @@ namespace updater
         /// <param name="e">event argument</param>
         void DownloadEventFunc(DownloadMgr.NotifyMgrArgs e)
         {
-            // Set means idle, so callbacks after CancelDowload or after a final status are
+            // Set means idle, so callbacks after CancelDownload or after a final status are
             // dropped.
             if (downloadManualResetEvent.IsSet)//the task is canceled
             {
@@ -187,7 +187,7 @@ namespace updater
         /// <summary>
         /// Cancle a download task.
         /// </summary>
-        public void CancelDowload()
+        public void CancelDownload()
         {
             // Nothing to cancel if Download was never called.
             if (downloadManualResetEvent == null)
@@ -308,7 +308,7 @@ namespace updater
                 r.SendReport();
                 // The file list and pattern come from B's fpex.xml. An unreadable file gives an
                 // empty list and an empty pattern.
-                Launcher.LaunchErrorCode errorCode = l.Launch(this.LocalExecuteCmd, this.GetfpbFileList(),this.GetfpbCypher(),false);
+                Launcher.LaunchErrorCode errorCode = l.Launch(this.LocalExecuteCmd, this.GetfpbFileList(),this.GetfpbPattern(),false);
 
                 if (errorCode == Launcher.LaunchErrorCode.INVOKEFAILED)
                 {
@@ -490,7 +490,7 @@ namespace updater
 
                 Launcher l = new Launcher();
                 l.LaunchCompleted += PostCommandLaunchCompleted;
-                Launcher.LaunchErrorCode errorCode = l.Launch(LocalExecuteCmdPost, this.GetfpbFileList(),this.GetfpbCypher(),false);
+                Launcher.LaunchErrorCode errorCode = l.Launch(LocalExecuteCmdPost, this.GetfpbFileList(),this.GetfpbPattern(),false);
                 
                 if (errorCode == Launcher.LaunchErrorCode.INVOKEFAILED)
                 {
@@ -761,7 +761,7 @@ namespace updater
           
             // On a successful launch the reset event stays cleared until
             // DiagnosticLaunchCompleted.
-            if (l.Launch(this.LocalExecuteCmdD, this.GetfpdFileList(),this.GetfpdCypher(),false) == Launcher.LaunchErrorCode.INVOKEFAILED)
+            if (l.Launch(this.LocalExecuteCmdD, this.GetfpdFileList(),this.GetfpdPattern(),false) == Launcher.LaunchErrorCode.INVOKEFAILED)
             {
                 r.AddFPToResult(new Result(this.ObjectId, this.Guid.ToString(), this.DisplayName, this.FPDRemoteFilePath, "0", "Diagnostic Launch error: INVOKEFAILED"));
                 r.SendReport();
@@ -927,7 +927,7 @@ namespace updater
                     // The attribute is spelled desctiption, and GetPackageStatus reads the same
                     // spelling.
                     XmlAttribute descriptionAttribute = doc.CreateAttribute("desctiption");
-                    descriptionAttribute.Value = this.desctiption;
+                    descriptionAttribute.Value = this.description;
                     current.Attributes.Append(descriptionAttribute);
 
                     XmlAttribute guidAttribute = doc.CreateAttribute("guid");
@@ -1104,9 +1104,9 @@ namespace updater
                         this.publisher = attribut.Value;
                     }
                     attribut = current.Attributes["desctiption"];
-                    if (this.desctiption == null || this.desctiption == string.Empty)
+                    if (this.description == null || this.description == string.Empty)
                     {
-                        this.desctiption = attribut.Value;
+                        this.description = attribut.Value;
                     }
                     attribut = current.Attributes["guid"];
                     if (this.guid == null || this.guid == string.Empty)
@@ -1244,7 +1244,7 @@ namespace updater
         /// <param name="displayName">displayName attribute of XML node</param>
         /// <param name="executeCmd">executeCmd attribute of XML node</param>
         /// <param name="publisher">publisher attribute of XML node</param>
-        /// <param name="desctiption">desctiption attribute of XML node</param>
+        /// <param name="description">desctiption attribute of XML node</param>
         /// <param name="guid">guid attribute of XML node</param>
         /// <param name="installType">installType attribute of XML node</param>
         /// <param name="ro">ro attribute of XML node</param>
@@ -1260,7 +1260,7 @@ namespace updater
         public UpgradeItem(
             string objId,
             string fileId = null, string version = null, string installFile = null, string fileSize = null, string reboot = null, string upgradeClass = null,
-            string displayName = null, string executeCmd = null, string publisher = null, string desctiption = null, string guid = null, string installType = null,
+            string displayName = null, string executeCmd = null, string publisher = null, string description = null, string guid = null, string installType = null,
             string ro = null, string ra = null, string r2 = null, string r3 = null, string r4 = null, string r5 = null, string r6 = null, string r7 = null,
             string r8 = null, string r9 = null
             )
@@ -1283,7 +1283,7 @@ namespace updater
             this.displayName = displayName;
             this.executeCmd = executeCmd;
             this.publisher = publisher;
-            this.desctiption = desctiption;
+            this.description = description;
             this.guid = guid;
             this.installType = installType;
             this.fileId = fileId;
@@ -1326,7 +1326,7 @@ namespace updater
         private string displayName;
         private string executeCmd;
         private string publisher;
-        private string desctiption;
+        private string description;
         private string guid;
         private string installType;
 
@@ -1671,15 +1671,15 @@ namespace updater
         /// <summary> 
         /// to get description of the publisher. 
         /// </summary>
-        public string Desctiption
+        public string Description
         {
             get
             {
-                if (desctiption == null)
+                if (description == null)
                 {
-                    desctiption = string.Empty;
+                    description = string.Empty;
                 }
-                return desctiption.Trim();
+                return description.Trim();
             }
         }
 
@@ -1747,11 +1747,9 @@ namespace updater
             bool value = false;
             try
             {
-                object t = null;
-                XmlDocument t2 = new XmlDocument();
-                t2.Load(FPDExLocalFilePath);
-                t = t2.SelectSingleNode("/FixpackExtension/SelfUpgrade");
-                if (t != null)
+                XmlDocument doc = new XmlDocument();
+                doc.Load(FPDExLocalFilePath);
+                if (doc.SelectSingleNode("/FixpackExtension/SelfUpgrade") != null)
                 {
                     value = true;
                 }
@@ -1782,9 +1780,9 @@ namespace updater
             int value = 5; // the default value is 5.
             try
             {
-                XmlDocument t2 = new XmlDocument();
-                t2.Load(FPDExLocalFilePath);
-                value = Int32.Parse(t2.SelectSingleNode("/FixpackExtension/UserBehaviors/MaximumIgnoreTimes").InnerText);
+                XmlDocument doc = new XmlDocument();
+                doc.Load(FPDExLocalFilePath);
+                value = Int32.Parse(doc.SelectSingleNode("/FixpackExtension/UserBehaviors/MaximumIgnoreTimes").InnerText);
             }
             catch (Exception e)
             {
@@ -1802,9 +1800,9 @@ namespace updater
             List<string> pathStrings = new List<string>();
             try
             {
-                XmlDocument t2 = new XmlDocument();
-                t2.Load(FPDExLocalFilePath);
-                XmlNodeList fileNodeList = t2.SelectNodes("/FixpackExtension/Validation/Files/File");
+                XmlDocument doc = new XmlDocument();
+                doc.Load(FPDExLocalFilePath);
+                XmlNodeList fileNodeList = doc.SelectNodes("/FixpackExtension/Validation/Files/File");
 
                 foreach (XmlNode fileNode in fileNodeList)
                 {
@@ -1822,14 +1820,14 @@ namespace updater
         /// <summary>
         /// Returns String.Empty when the file or its Pattern node cannot be read.
         /// </summary>
-        private string GetfpdCypher()
+        private string GetfpdPattern()
         {
             string value = String.Empty;
             try
             {
-                XmlDocument t2 = new XmlDocument();
-                t2.Load(FPDExLocalFilePath);
-                value = t2.SelectSingleNode("/FixpackExtension/Validation/Pattern").InnerText;
+                XmlDocument doc = new XmlDocument();
+                doc.Load(FPDExLocalFilePath);
+                value = doc.SelectSingleNode("/FixpackExtension/Validation/Pattern").InnerText;
             }
             catch (Exception e)
             {
@@ -1843,9 +1841,9 @@ namespace updater
             List<string> pathStrings = new List<string>();
             try
             {
-                XmlDocument t2 = new XmlDocument();
-                t2.Load(FPBExLocalFilePath);
-                XmlNodeList fileNodeList = t2.SelectNodes("/FixpackExtension/Validation/Files/File");
+                XmlDocument doc = new XmlDocument();
+                doc.Load(FPBExLocalFilePath);
+                XmlNodeList fileNodeList = doc.SelectNodes("/FixpackExtension/Validation/Files/File");
 
                 foreach (XmlNode fileNode in fileNodeList)
                 {
@@ -1877,14 +1875,14 @@ namespace updater
             return value;
         }
 
-        private string GetfpbCypher()
+        private string GetfpbPattern()
         {
             string value = String.Empty;
             try
             {
-                XmlDocument t2 = new XmlDocument();
-                t2.Load(FPBExLocalFilePath);
-                value = t2.SelectSingleNode("/FixpackExtension/Validation/Pattern").InnerText;
+                XmlDocument doc = new XmlDocument();
+                doc.Load(FPBExLocalFilePath);
+                value = doc.SelectSingleNode("/FixpackExtension/Validation/Pattern").InnerText;
             }
             catch (Exception e)
             {

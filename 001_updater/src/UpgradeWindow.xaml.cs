@@ -46,10 +46,10 @@ namespace updater
         {
             InitializeComponent();
             // Must follow InitializeComponent, which creates the buttons.
-            ButtonStyeLoading();
+            ButtonStyleLoading();
         }
 
-        private void ButtonStyeLoading()
+        private void ButtonStyleLoading()
         {
             // Brands not matched below keep this style; TelmeTix reuses the Founder style.
             Style bss = (Style)FindResource("ButtonStyle_alririo");
@@ -80,7 +80,7 @@ namespace updater
             this.closeImg.Source = new BitmapImage(uri);
         }
 
-        private void lab_drog_MouseDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // MouseDown fires for any button, and DragMove throws unless the left one is down.
             if (e.LeftButton == MouseButtonState.Pressed)

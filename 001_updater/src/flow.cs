@@ -24,7 +24,7 @@ namespace updater
     /// </summary>
     public partial class Flow : Application
     {
-        const string INTANCEMUTEXGUID = "{2B1F4FB2-C2D3-46CC-BBE5-05DF283A7029}";
+        const string INSTANCEMUTEXGUID = "{2B1F4FB2-C2D3-46CC-BBE5-05DF283A7029}";
         const string NORMALUI = "MainWindow.xaml";
         const string NOTIFYUI = "NotifyWindow.xaml";
 
@@ -375,7 +375,7 @@ namespace updater
                     // The pipe shares the instance GUID as its name so a second instance can find
                     // it. With maxNumberOfServerInstances = 1, only one client is served at a
                     // time.
-                    pipeServer = new NamedPipeServerStream(INTANCEMUTEXGUID, 
+                    pipeServer = new NamedPipeServerStream(INSTANCEMUTEXGUID, 
                                                            PipeDirection.InOut, 1,
                                                            PipeTransmissionMode.Message,
                                                            PipeOptions.WriteThrough | PipeOptions.Asynchronous,
@@ -486,7 +486,7 @@ namespace updater
         /// <summary>
         /// Start update Updater
         /// </summary>
-        public bool StartSelUpgrade()
+        public bool StartSelfUpgrade()
         {
             SelfUpgradeJob suJob = new SelfUpgradeJob();
             // The application only shuts down when the install has started.
@@ -834,7 +834,7 @@ namespace updater
         private bool SingleInstance()
         {
             // The instance object is kept in a field so it lives as long as the application.
-            this.singleInstance = new updater.misc.SingleInstance(Flow.INTANCEMUTEXGUID);
+            this.singleInstance = new updater.misc.SingleInstance(Flow.INSTANCEMUTEXGUID);
             if (!this.singleInstance.IsSingleInstance)
             {
                 // Only a manual second launch asks the running instance to show its main window.
@@ -847,7 +847,7 @@ namespace updater
                     try
                     {
                         pipeClient = new NamedPipeClientStream(".",
-                                                                                    Flow.INTANCEMUTEXGUID, PipeDirection.InOut,
+                                                                                    Flow.INSTANCEMUTEXGUID, PipeDirection.InOut,
                                                                                     PipeOptions.WriteThrough | PipeOptions.Asynchronous);
                         // Waits up to 3000 ms for the running instance's pipe.
                         pipeClient.Connect(3000);

@@ -35,8 +35,8 @@ namespace updater.misc
         private const int TOKEN_QUERY = 0x00000008;
         private const int TOKEN_ADJUST_PRIVILEGES = 0x00000020;
         private const string SE_SYSTEM_ENVIRONMENT_NAME = "SeSystemEnvironmentPrivilege";
-        private const string VARAIABLE_NAME = "FUB";
-        private const string VARAIABLE_GUID = "{1DD54778-F3EA-11E0-AF9A-84914824019B}";
+        private const string VARIABLE_NAME = "FUB";
+        private const string VARIABLE_GUID = "{1DD54778-F3EA-11E0-AF9A-84914824019B}";
         /// <summary>
         /// Pack = 1 keeps the layout at 4 + 8 + 4 bytes, with no gap before Luid, which matches a
         /// token-privileges block holding exactly one privilege. Default alignment would pad the
@@ -187,7 +187,7 @@ namespace updater.misc
                     Marshal.Copy(regByte, 0, regBuffer, 512);
                     // The return value is not read, and the result is judged only from the buffer.
                     // A buffer left all zero therefore ends up as the EMPTY form.
-                    FUB.GetFirmwareEnvironmentVariable(FUB.VARAIABLE_NAME, FUB.VARAIABLE_GUID, regBuffer, 512);
+                    FUB.GetFirmwareEnvironmentVariable(FUB.VARIABLE_NAME, FUB.VARIABLE_GUID, regBuffer, 512);
                     Marshal.Copy(regBuffer, regByte, 0, 512);
                     fubString = FUB.readToNull(regByte);
                     // Stored lines are joined with commas, so "[FUB]\r\nFUB=X\r\n" becomes
