@@ -225,7 +225,6 @@ namespace updater
 					if (System.IO.Directory.Exists(localpath))
 					{
 						// When localpath already there, check fpex.xml, if it is there, return
-						new updater.Launcher();
 						if (File.Exists(FpEXLocalFilePath) == false)
 						{
 							LogtoFile.WriteLog("", (int)LogLevel.ERROR, FpEXLocalFilePath + "not exist!", "DownloadFile()");

@@ -62,9 +62,8 @@ namespace updater
                 LogtoFile.WriteLog(string.Empty, 0, "szUserAgent or szAlririo is empty.", string.Empty);
                 return -3;
             }
-            int ret;
-            ret = GetPlatformInfo(URL, _szUserAgent, _szAlririo, UpdaterEnvironment.SN ,szClientVersion, LocalPath,UpdaterEnvironment.FUBDLR,out _szErrMsg, out _szReSeq);        
-            return ret; //0,success; otherwise, means HTTP GET failed.            
+            //0,success; otherwise, means HTTP GET failed.
+            return GetPlatformInfo(URL, _szUserAgent, _szAlririo, UpdaterEnvironment.SN ,szClientVersion, LocalPath,UpdaterEnvironment.FUBDLR,out _szErrMsg, out _szReSeq);
         }
 
         private string BuildStr_UserAgent(string _szCurrentVersion)
@@ -74,7 +73,7 @@ namespace updater
                 _szCurrentVersion = UpdaterEnvironment.Version;
             }
             Random random = new Random();
-            int maxValue = System.Convert.ToInt32(65535); //get max value from 16bit  
+            int maxValue = 65535; //get max value from 16bit  
             String szFirstDigit = string.Format("{0:X4}", random.Next(maxValue));//generate first random digit
             String szSecondDigit = string.Format("{0:X4}", random.Next(maxValue));//generate second random digit
             String szRamdomContent = szFirstDigit + szSecondDigit;
@@ -85,15 +84,14 @@ namespace updater
                 newstr = newstr + string.Format("{0:X2}", hash[i]);
             }
 
-            string szUserAgent = string.Empty;
-            szUserAgent = _szCurrentVersion + "_1" + szRamdomContent + newstr;
+            string szUserAgent = _szCurrentVersion + "_1" + szRamdomContent + newstr;
             return szUserAgent;
         }
         private string BuildStr_Alririo(string _szXmlFileHash, string _szSN, string _szRT)
         {
             string szAlririo = string.Empty;
             Random random = new Random();
-            int maxValue = System.Convert.ToInt32(65535); //get max value from 16bit  
+            int maxValue = 65535; //get max value from 16bit  
             string szFirstDigit = string.Format("{0:X4}", random.Next(maxValue));//generate first random digit
             string szSecondDigit = string.Format("{0:X4}", random.Next(maxValue));//generate second random digit
             string szRamdomContent = szFirstDigit + szSecondDigit;   //product 8byte ramdom content

@@ -419,9 +419,9 @@ namespace updater
         {
             try
             {
-                // Selections are captured only when tab is not 1. Otherwise SelectList and
+                // Selections are captured only when tab is not INSTALL. Otherwise SelectList and
                 // HiddenSelectList keep their earlier contents.
-                if (tab != 1)
+                if (tab != (int)TABSTATUS.INSTALL)
                 {
                     if (FixpackList != null)
                     {
@@ -459,9 +459,9 @@ namespace updater
         {
             try
             {
-                // Any result other than 3 cancels every selected item that has not finished
-                // downloading. Result 3 leaves all downloads running.
-                if (e.Result != 3)
+                // Any result other than CANCEL cancels every selected item that has not finished
+                // downloading. CANCEL leaves all downloads running.
+                if (e.Result != (int)STOPSTATUS.CANCEL)
                 {
                     int count = 0;
                     bool b = false;
@@ -482,7 +482,7 @@ namespace updater
                             count++;
                             FixpackList[i].ResultImg = this.FailImg;
                         }
-                        else if ((e.Result == 1) && downloadeditem.Contains(FixpackList[i].ObjId))
+                        else if ((e.Result == (int)STOPSTATUS.YES) && downloadeditem.Contains(FixpackList[i].ObjId))
                         {
                             u.InstallCompleted += new UpgradeItem.InstallCompletedEventHandler(CBInstall);
                             u.Install();
@@ -498,7 +498,7 @@ namespace updater
                         }
                     }
                     // If anything was installed the window moves to the install tab. Otherwise it
-                    // finishes when the result is 2 or every selected item was cancelled. Any
+                    // finishes when the result is NO or every selected item was cancelled. Any
                     // other result with some finished downloads changes no tab here.
                     if (b)
                     {
@@ -520,7 +520,7 @@ namespace updater
                             but_main_stop.Visibility = System.Windows.Visibility.Hidden;
                         }));
                     }
-                    else if ((e.Result == 2) || (count == SelectList.Count))
+                    else if ((e.Result == (int)STOPSTATUS.NO) || (count == SelectList.Count))
                     {
                         an.ALUGAReport(UpdaterEnvironment.Model, "Stop downloading B", "Count", UpdaterEnvironment.GAKeyDim, UpdaterEnvironment.GAShost, UpdaterEnvironment.GASaccount);
                         Report report = new Report();

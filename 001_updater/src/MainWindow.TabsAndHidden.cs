@@ -39,7 +39,7 @@ namespace updater
         }
 
         /// <summary>
-        /// MAIN is 0 and INSTALL is 1; SaveSelectItem tests tab != 1.
+        /// MAIN is 0 and INSTALL is 1; SaveSelectItem tests tab != INSTALL.
         /// </summary>
         enum TABSTATUS
         {

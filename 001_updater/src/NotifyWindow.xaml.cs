@@ -177,11 +177,9 @@ namespace updater
             {
                 int ScreenWidth = System.Windows.Forms.SystemInformation.PrimaryMonitorSize.Width;
                 int ScreenHeight = System.Windows.Forms.SystemInformation.PrimaryMonitorSize.Height;
-                IntPtr handle = IntPtr.Zero;
-                IntPtr ptr = GetForegroundWindow();
-                handle = ptr;
+                IntPtr handle = GetForegroundWindow();
                 Rect rect;
-                if (ptr != IntPtr.Zero && GetWindowRect(handle, out rect))
+                if (handle != IntPtr.Zero && GetWindowRect(handle, out rect))
                 {
                     int height = rect.bottom - rect.top;
                     int width = rect.right - rect.left;
@@ -330,19 +328,19 @@ namespace updater
         private void img_close_MouseEnter(object sender, MouseEventArgs e)
         {
             Uri uri = new Uri(@"/updater;component/Images_noti/noti_close_h.png", UriKind.Relative);
-            (this.img_close.Source) = new BitmapImage(uri);
+            this.img_close.Source = new BitmapImage(uri);
         }
 
         private void img_close_MouseLeave(object sender, MouseEventArgs e)
         {
             Uri uri = new Uri(@"/updater;component/Images_noti/noti_close_n.png", UriKind.Relative);
-            (this.img_close.Source) = new BitmapImage(uri);
+            this.img_close.Source = new BitmapImage(uri);
         }
 
         private void img_close_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             Uri uri = new Uri(@"/updater;component/Images_noti/noti_close_p.png", UriKind.Relative);
-            (this.img_close.Source) = new BitmapImage(uri);
+            this.img_close.Source = new BitmapImage(uri);
         }
 
         private void img_close_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

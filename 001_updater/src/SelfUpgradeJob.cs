@@ -19,8 +19,6 @@ namespace updater
         /// </summary>
         internal bool IsNeedSelfUpgrade()
         {
-            Launcher checkSelfUpgrader = new Launcher();
-            
             if (File.Exists(Path.Combine(UpdaterEnvironment.SelfUpgradeDirPath, "fpex.xml")) && (selfupgradeversion > UpdaterEnvironment.DwordVersion))
             {
                 return true;
@@ -53,9 +51,9 @@ namespace updater
 		{
 			Launcher launcher = new Launcher();
 			
-            UInt32 errcode = (UInt32)launcher.Launch( executablePath, includedFiles, pattern, true );
+            Launcher.LaunchErrorCode errcode = launcher.Launch( executablePath, includedFiles, pattern, true );
 			
-            if ( errcode != 0 )
+            if ( errcode != Launcher.LaunchErrorCode.INVOKESUCCEEDED )
 			{
 				return false;
 			}

@@ -256,7 +256,6 @@ namespace updater
 
 			public UpgradeEnumerator( Upgrade upgrade )
 			{
-				items = new List< DictionaryEntry >();
 				items = upgrade.items.ToList();
 			}
 

@@ -1267,7 +1267,7 @@ namespace updater
         {
             // Only objId is required, because it keys the metadata node and the download folders.
             // Construction also reads the metadata file under XmlMutex and may wait for it.
-            if (objId == null || objId == string.Empty || objId == "")
+            if (objId == null || objId == string.Empty)
             {
                 throw new Exception("The objId can't be null or empty");
             }
