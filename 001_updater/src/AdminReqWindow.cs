@@ -102,7 +102,7 @@ namespace updater
             this.closeImg.Source = new BitmapImage(closeImgURI);
         }
 
-        private void lab_drog_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // DragMove throws unless the left button is down.
             if(e.LeftButton == MouseButtonState.Pressed)

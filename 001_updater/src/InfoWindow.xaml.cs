@@ -150,7 +150,7 @@ namespace updater
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void lab_drog_MouseLeftButtonDown( object sender, MouseButtonEventArgs e )
+		private void lab_drag_MouseLeftButtonDown( object sender, MouseButtonEventArgs e )
 		{
 			// With WindowStyle None there is no title bar. This label covers the top 40 pixels,
 			// except the right 40 where the close image sits, and acts as the drag area.

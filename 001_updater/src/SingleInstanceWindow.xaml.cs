@@ -102,7 +102,7 @@ namespace updater
             closeImg.Source = new BitmapImage(uri);
         }
 
-        private void lab_drog_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // DragMove throws unless the left button is down, so it is checked first.
             if (e.LeftButton == MouseButtonState.Pressed)

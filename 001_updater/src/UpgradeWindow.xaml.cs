@@ -52,22 +52,22 @@ namespace updater
         private void ButtonStyleLoading()
         {
             // Brands not matched below keep this style; TelmeTix reuses the Founder style.
-            Style bss = (Style)FindResource("ButtonStyle_alririo");
+            Style buttonStyle = (Style)FindResource("ButtonStyle_alririo");
     
             if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Founder)
             {
-                bss = (Style)FindResource("ButtonStyle_PB_Founder");
+                buttonStyle = (Style)FindResource("ButtonStyle_PB_Founder");
             }
             else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.Gateway)
             {
-                bss = (Style)FindResource("ButtonStyle_Gateway");
+                buttonStyle = (Style)FindResource("ButtonStyle_Gateway");
             }
             else if (UpdaterEnvironment.ComputerBrand.Brand == UpdaterEnvironment.BrandEnum.TelmeTix)
             {
-                bss = (Style)FindResource("ButtonStyle_PB_Founder");
+                buttonStyle = (Style)FindResource("ButtonStyle_PB_Founder");
             }
-            this.but_upgrade_ok.Style = bss;
-            this.but_upgrade_later.Style = bss;
+            this.but_upgrade_ok.Style = buttonStyle;
+            this.but_upgrade_later.Style = buttonStyle;
 
         }
         private void but_reboot_now_Click(object sender, System.Windows.RoutedEventArgs e)
