@@ -219,9 +219,9 @@ namespace updater.misc
                 try
                 {
                     LogtoFile.WriteLog("", (int)LogLevel.ERROR, "isUEFI == false", "");
-                    // 3 is OPEN_EXISTING. Opening a physical drive for reading normally requires
+                    // Opening a physical drive for reading normally requires
                     // administrator rights, and sharing writes, since the system has the disk open.
-                    IntPtr handle = CreateFile("\\\\.\\physicaldrive0", GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, 3, (uint)0, IntPtr.Zero);
+                    IntPtr handle = CreateFile("\\\\.\\physicaldrive0", GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                     byte[] bufByte = new byte[512];
                     uint len = 0;
                     // Raw disk reads must start and end on sector boundaries. The offset 0x2000
