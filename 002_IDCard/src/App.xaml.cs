@@ -12,7 +12,7 @@ namespace IDCard
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern UInt16 GetUserDefaultUILanguage();
 
-        private const string INTANCEMUTEXGUID = "{1B1F4FB2-C2D3-46CC-BBE5-05DF283A7029}";
+        private const string INSTANCEMUTEXGUID = "{1B1F4FB2-C2D3-46CC-BBE5-05DF283A7029}";
         /// <summary>
         /// Kept in a field so the mutex stays referenced for as long as the app runs.
         /// </summary>
@@ -90,7 +90,7 @@ namespace IDCard
             catch (Exception ex)
             {
                 // Logged at level 5, so it is written when the registry level is from 1 to 5.
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), "");
             }
 
 
@@ -127,8 +127,8 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, "MUI: " + sLangID, "");
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, "MUI: " + sLangID, "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), "");
                 // This fallback is not guarded, so if en.xaml fails to load, the exception leaves
                 // OnStartup.
                 Application.Current.Resources.Source = new Uri("pack://application:,,,/IDCard;component/MUI/en.xaml");
@@ -140,7 +140,7 @@ namespace IDCard
         /// </summary>
         private bool SingleInstance()
         {
-            singleInstance = new SingleInstance(INTANCEMUTEXGUID);
+            singleInstance = new SingleInstance(INSTANCEMUTEXGUID);
             if (!singleInstance.IsSingleInstance)
             {
                 return false;

@@ -75,7 +75,7 @@ namespace IDCard
             }
             catch (Exception SNex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, SNex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, SNex.ToString(), String.Empty);
             }
             return StrSN;
         }
@@ -99,7 +99,7 @@ namespace IDCard
             }
             catch (Exception modelex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, modelex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, modelex.ToString(), String.Empty);
             }
             return model;
         }
@@ -164,7 +164,7 @@ namespace IDCard
             }
             catch (Exception RegistryEx1)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, RegistryEx1.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, RegistryEx1.ToString(), String.Empty);
                 value = null;
             }          
             if (value == null)
@@ -178,7 +178,7 @@ namespace IDCard
                 }
                 catch (Exception RegistryEx2)
                 {
-                    LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, RegistryEx2.ToString(), String.Empty);
+                    LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, RegistryEx2.ToString(), String.Empty);
                     value = null;
                 }                
             }
@@ -191,7 +191,7 @@ namespace IDCard
                 }
                 catch (Exception RegistryEx3)
                 {
-                    LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, RegistryEx3.ToString(), String.Empty);
+                    LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, RegistryEx3.ToString(), String.Empty);
                     value = null;
                 }
             }
@@ -238,7 +238,7 @@ namespace IDCard
             }
             catch (Exception RegistryEx)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, RegistryEx.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, RegistryEx.ToString(), String.Empty);
             }
             // The WMI vendor is consulted only when the registry gave no usable value, or gave a
             // value with none of the keywords.
@@ -261,10 +261,9 @@ namespace IDCard
                     if (!vendor.Equals(""))
                     {
                         
-                        int v1_a = -1;
                         // Packard Bell counts only when "packard" starts the vendor string (index
                         // 0). The other brands match anywhere in the string.
-                        v1_a = vendor.ToLower().IndexOf("packard");
+                        int packardIndex = vendor.ToLower().IndexOf("packard");
                         if (vendor.ToLower().Contains("alririo"))
                         {
                             tBrand.Brand = BrandEnum.Alririo;
@@ -273,7 +272,7 @@ namespace IDCard
                         {
                             tBrand.Brand = BrandEnum.Gateway;
                         }
-                        else if (v1_a == 0)//v1_a=0 is PackardBell,-1 is not
+                        else if (packardIndex == 0)//packardIndex=0 is PackardBell,-1 is not
                         {
                             tBrand.Brand = BrandEnum.PackardBell;
                         }
@@ -291,7 +290,7 @@ namespace IDCard
                 }
                 catch (Exception Ex)
                 {
-                    LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, Ex.ToString(), String.Empty);
+                    LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, Ex.ToString(), String.Empty);
                 }
             }
 
@@ -339,7 +338,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
                 return String.Empty;
             }
             return SN_ID;
@@ -471,7 +470,7 @@ namespace IDCard
                 this.Close();
                 return;
             }
-            LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, "Program Start", String.Empty);            
+            LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, "Program Start", String.Empty);            
             DataLoading();
         }
         /// <summary>
@@ -505,7 +504,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }
             try
             {
@@ -513,7 +512,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }            
             try
             {
@@ -530,7 +529,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }            
             try
             {
@@ -545,7 +544,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }            
             // The date file sits under the system drive root, not under windir, where the FUB.ini
             // file is read.
@@ -573,7 +572,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }
         }
         /// <summary>
@@ -593,14 +592,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Founder/192/bg1_192.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Founder/192/app_icon_bk_192.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Founder/192/app_icon_bk_192.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Founder/192/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Founder/192/logo_founder_192.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Founder/192/logo_founder_192.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Founder/192/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -619,14 +618,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Founder/144/bg1_144.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Founder/144/app_icon_bk_144.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Founder/144/app_icon_bk_144.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Founder/144/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Founder/144/logo_founder_144.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Founder/144/logo_founder_144.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Founder/144/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -645,14 +644,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Founder/120/bg1_120.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Founder/120/app_icon_bk_120.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Founder/120/app_icon_bk_120.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Founder/120/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Founder/120/logo_founder_120.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Founder/120/logo_founder_120.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Founder/120/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -671,14 +670,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Founder/96/bg1_96.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Founder/96/app_icon_bk.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Founder/96/app_icon_bk.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Founder/96/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Founder/96/logo_founder.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Founder/96/logo_founder.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Founder/96/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -708,14 +707,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/PB/192/bg1_192.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/PB/192/app_icon_bk_192.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/PB/192/app_icon_bk_192.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/PB/192/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/PB/192/logo_pb_192.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/PB/192/logo_pb_192.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/PB/192/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -734,14 +733,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/PB/144/bg1_144.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/PB/144/app_icon_bk_144.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/PB/144/app_icon_bk_144.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/PB/144/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/PB/144/logo_pb_144.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/PB/144/logo_pb_144.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/PB/144/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -761,14 +760,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/PB/120/bg1_120.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/PB/120/app_icon_bk_120.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/PB/120/app_icon_bk_120.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/PB/120/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/PB/120/logo_pb_120.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/PB/120/logo_pb_120.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/PB/120/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -787,14 +786,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/PB/96/bg1_96.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/PB/96/app_icon_bk.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/PB/96/app_icon_bk.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/PB/96/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/PB/96/logo_pb.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/PB/96/logo_pb.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/PB/96/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -823,14 +822,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Gateway/192/bg1_192.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Gateway/192/app_icon_bk_192.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Gateway/192/app_icon_bk_192.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Gateway/192/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Gateway/192/logo_gateway_192.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Gateway/192/logo_gateway_192.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Gateway/192/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -849,14 +848,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Gateway/144/bg1_144.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Gateway/144/app_icon_bk_144.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Gateway/144/app_icon_bk_144.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Gateway/144/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Gateway/144/logo_gateway_144.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Gateway/144/logo_gateway_144.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Gateway/144/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -876,14 +875,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Gateway/120/bg1_120.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Gateway/120/app_icon_bk_120.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Gateway/120/app_icon_bk_120.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Gateway/120/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Gateway/120/logo_gateway_120.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Gateway/120/logo_gateway_120.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Gateway/120/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -902,14 +901,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Gateway/96/bg1_96.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Gateway/96/app_icon_bk.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Gateway/96/app_icon_bk.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Gateway/96/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Gateway/96/logo_gateway.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Gateway/96/logo_gateway.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Gateway/96/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -936,14 +935,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Alririo/192/bg_192.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Alririo/192/app_icon_192.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Alririo/192/app_icon_192.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Alririo/192/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Alririo/192/logo_alririo_192.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Alririo/192/logo_alririo_192.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Alririo/192/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -961,14 +960,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Alririo/144/bg_144.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Alririo/144/app_icon_144.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Alririo/144/app_icon_144.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Alririo/144/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Alririo/144/logo_alririo_144.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Alririo/144/logo_alririo_144.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Alririo/144/btn_mini_n.png", UriKind.Relative);
@@ -988,14 +987,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Alririo/120/bg_120.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Alririo/120/app_icon_120.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Alririo/120/app_icon_120.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Alririo/120/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Alririo/120/logo_alririo_120.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Alririo/120/logo_alririo_120.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Alririo/120/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -1015,14 +1014,14 @@ namespace IDCard
                 Uri uri = new Uri("/IDCard;component/Images/Alririo/96/bg_96.png", UriKind.Relative);
                 BG.Source = new BitmapImage(uri);
 
-                Uri uriW32 = new Uri("/IDCard;component/Images/Alririo/96/app_icon.png", UriKind.Relative);
-                img_appicon.Source = new BitmapImage(uriW32);
+                Uri uriAppIcon = new Uri("/IDCard;component/Images/Alririo/96/app_icon.png", UriKind.Relative);
+                img_appicon.Source = new BitmapImage(uriAppIcon);
 
                 Uri uriClose = new Uri("/IDCard;component/Images/Alririo/96/btn_close_n.png", UriKind.Relative);
                 img_close.Source = new BitmapImage(uriClose);
 
-                Uri uriAlririo = new Uri("/IDCard;component/Images/Alririo/96/logo_alririo.png", UriKind.Relative);
-                img_brand.Source = new BitmapImage(uriAlririo);
+                Uri uriLogo = new Uri("/IDCard;component/Images/Alririo/96/logo_alririo.png", UriKind.Relative);
+                img_brand.Source = new BitmapImage(uriLogo);
 
                 Uri uriMini = new Uri("/IDCard;component/Images/Alririo/96/btn_mini_n.png", UriKind.Relative);
                 img_minimize.Source = new BitmapImage(uriMini);
@@ -1091,7 +1090,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }
         }
         /// <summary>
@@ -1126,7 +1125,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }
             // This is reached only when an exception was caught. Such a failure gives 144, not the
             // 96 default.
@@ -1137,7 +1136,7 @@ namespace IDCard
 
 
 
-        private void lab_drog_MouseDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseDown(object sender, MouseButtonEventArgs e)
         {
 
 
@@ -1168,7 +1167,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -1268,7 +1267,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }
         }
 
@@ -1285,7 +1284,7 @@ namespace IDCard
 
         #region "LanguageMenu"
 
-        private void lab_drog_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             DragMove();
         }
@@ -1293,12 +1292,12 @@ namespace IDCard
         /// The menu is opened by code and placed relative to the whole window, so the same menu
         /// appears from both the title strip and label1.
         /// </summary>
-        private void lab_drog_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             this.LanguageMenu.PlacementTarget=this;
             this.LanguageMenu.IsOpen = true;
         } 
-        private void lab_drog_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
                 DragMove();
@@ -1474,7 +1473,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.tp.Ex, ex.ToString(), String.Empty);
+                LogtoFile.WriteLog(String.Empty, (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), String.Empty);
             }
         }
         //To avoid people double-click on the message to make the window maximized

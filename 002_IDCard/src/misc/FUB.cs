@@ -92,9 +92,9 @@ namespace IDCard.misc
         private const string SE_SYSTEM_ENVIRONMENT_NAME = "SeSystemEnvironmentPrivilege";
 
         //bios big
-        private const string VARAIABLE_NAME = "FUB";
+        private const string VARIABLE_NAME = "FUB";
 
-        private const string VARAIABLE_GUID = "{1DD54778-F3EA-11E0-AF9A-84914824019B}";
+        private const string VARIABLE_GUID = "{1DD54778-F3EA-11E0-AF9A-84914824019B}";
 
         /// <summary>
         /// Each byte becomes one char (0 to 255). Every zero byte is dropped wherever it occurs,
@@ -152,7 +152,7 @@ namespace IDCard.misc
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), "");
                 ret = UInt32.MaxValue;
             }
             return ret;
@@ -200,7 +200,7 @@ namespace IDCard.misc
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), "");
                 isUEFI = false;
             }
 
@@ -208,7 +208,7 @@ namespace IDCard.misc
             {
                 try
                 {
-                    LogtoFile.WriteLog("", 5, "isUEFI == true", "");
+                    LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, "isUEFI == true", "");
 
                     //bios big fub
                     Byte[] ucBuffer = new byte[512];
@@ -220,8 +220,8 @@ namespace IDCard.misc
                     // Keep all three equal.
                     Marshal.Copy(ucBuffer, 0, p, 0x200);
                     UInt32 uResult = GetFirmwareEnvironmentVariable(
-                                            VARAIABLE_NAME,
-                                            VARAIABLE_GUID,
+                                            VARIABLE_NAME,
+                                            VARIABLE_GUID,
                                             p,
                                             0x200
                                                 );
@@ -254,7 +254,7 @@ namespace IDCard.misc
             {
                 try
                 {
-                    LogtoFile.WriteLog("", 5, "isUEFI == false", "");
+                    LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, "isUEFI == false", "");
 
                     //bios mode
                     // The system has the disk open, so the open must share reads and writes.
@@ -290,7 +290,7 @@ namespace IDCard.misc
                     FUBDLRString = "[FUB],FUB=ERROR,";
                 }
             }
-            LogtoFile.WriteLog("", 5, "FUBDLRString = " + FUBDLRString, "");
+            LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, "FUBDLRString = " + FUBDLRString, "");
             return FUBDLRString;
         }
     }

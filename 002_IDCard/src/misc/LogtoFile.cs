@@ -14,7 +14,7 @@ namespace IDCard.misc
         /// <summary>
         /// Log levels. Ex is the level that every error call passes.
         /// </summary>
-        public enum tp { Ex = 5 }
+        public enum LogLevel { Ex = 5 }
 
         private static string sLogProgName = "Identity Card";
         private static string sLogFileName = "IDCard2.0.log";

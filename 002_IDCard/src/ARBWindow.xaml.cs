@@ -51,7 +51,7 @@ namespace IDCard
             // owner.
             if (IsGuest()) { Close(); return; }
             // The code 5 and the empty arguments match every other LogtoFile call in this window.
-            LogtoFile.WriteLog("", 5, "Program Start", "");
+            LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, "Program Start", "");
             DataLoading();
         }
 
@@ -86,7 +86,7 @@ namespace IDCard
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", 5, err.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, err.ToString(), "");
             }
 
             try
@@ -97,7 +97,7 @@ namespace IDCard
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", 5, err.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, err.ToString(), "");
             }
 
             try
@@ -118,7 +118,7 @@ namespace IDCard
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", 5, err.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, err.ToString(), "");
             }
 
             // FactoryUpdateBy
@@ -135,7 +135,7 @@ namespace IDCard
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", 5, err.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, err.ToString(), "");
             }
 
             // 讀取上次儲存的日期
@@ -164,7 +164,7 @@ namespace IDCard
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", 5, err.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, err.ToString(), "");
             }
 
         }
@@ -581,45 +581,45 @@ namespace IDCard
             // matched below falls through to the default set, as do the styles first loaded here.
             // Every style key must exist in the window resources, or FindResource throws and
             // DataLoading logs it, leaving the controls unstyled.
-            MainWindow.BrandType brandis = MainWindow.GetBrand();
-            Style btnTemInfo = (Style)this.FindResource("ButtonStyle_alririo");
-            Style txtTemInfo = (Style)this.FindResource("TextBoxStyle_alririo");
-            if (brandis.Brand == MainWindow.BrandEnum.Founder)
+            MainWindow.BrandType brand = MainWindow.GetBrand();
+            Style btnStyle = (Style)this.FindResource("ButtonStyle_alririo");
+            Style txtStyle = (Style)this.FindResource("TextBoxStyle_alririo");
+            if (brand.Brand == MainWindow.BrandEnum.Founder)
             {
                 FounderImg();
-                btnTemInfo = (Style)this.FindResource("ButtonStyle_Founder");
-                txtTemInfo = (Style)this.FindResource("TextBoxStyle_Founder");
+                btnStyle = (Style)this.FindResource("ButtonStyle_Founder");
+                txtStyle = (Style)this.FindResource("TextBoxStyle_Founder");
             }
-            else if (brandis.Brand == MainWindow.BrandEnum.PackardBell)
+            else if (brand.Brand == MainWindow.BrandEnum.PackardBell)
             {
                 PBImg();
-                btnTemInfo = (Style)this.FindResource("ButtonStyle_PB");
-                txtTemInfo = (Style)this.FindResource("TextBoxStyle_PB");
+                btnStyle = (Style)this.FindResource("ButtonStyle_PB");
+                txtStyle = (Style)this.FindResource("TextBoxStyle_PB");
             }
-            else if (brandis.Brand == MainWindow.BrandEnum.Gateway)
+            else if (brand.Brand == MainWindow.BrandEnum.Gateway)
             {
                 GatewayImg();
-                btnTemInfo = (Style)this.FindResource("ButtonStyle_Gateway");
-                txtTemInfo = (Style)this.FindResource("TextBoxStyle_Gateway");
+                btnStyle = (Style)this.FindResource("ButtonStyle_Gateway");
+                txtStyle = (Style)this.FindResource("TextBoxStyle_Gateway");
             }
             else
             {
                 AlririoImg();
-                btnTemInfo = (Style)this.FindResource("ButtonStyle_alririo");
-                txtTemInfo = (Style)this.FindResource("TextBoxStyle_alririo");
+                btnStyle = (Style)this.FindResource("ButtonStyle_alririo");
+                txtStyle = (Style)this.FindResource("TextBoxStyle_alririo");
             }
 
             // The same two styles are applied to both buttons and all seven text boxes, so a new
             // field must be added to this list to match the skin.
-            btnPrint.Style = btnTemInfo;
-            btnClose.Style = btnTemInfo;
-            textPDName.Style = txtTemInfo;
-            textSN.Style = txtTemInfo;
-            textSNID.Style = txtTemInfo;
-            textPartNum.Style = txtTemInfo;
-            textDP.Style = txtTemInfo;
-            textFUB.Style = txtTemInfo;
-            textDLR.Style = txtTemInfo;
+            btnPrint.Style = btnStyle;
+            btnClose.Style = btnStyle;
+            textPDName.Style = txtStyle;
+            textSN.Style = txtStyle;
+            textSNID.Style = txtStyle;
+            textPartNum.Style = txtStyle;
+            textDP.Style = txtStyle;
+            textFUB.Style = txtStyle;
+            textDLR.Style = txtStyle;
         }
 
         //取得System DPI值
@@ -638,7 +638,7 @@ namespace IDCard
                 return 192;
         }
 
-        private void lab_drog_MouseDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseDown(object sender, MouseButtonEventArgs e)
         {
 
         }
@@ -671,7 +671,7 @@ namespace IDCard
             }
             catch (Exception err)
             {
-                LogtoFile.WriteLog("", 5, err.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, err.ToString(), "");
             }
         }
 
@@ -734,7 +734,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), "");
             }
         }
         /// <summary>
@@ -801,12 +801,12 @@ namespace IDCard
             Close();
         }
 
-        private void lab_drog_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             DragMove();
         }
 
-        private void lab_drog_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             // The menu is placed against the whole window rather than the element clicked, so
             // right-clicking either the title strip or label1 opens it in the same spot.
@@ -814,7 +814,7 @@ namespace IDCard
             LanguageMenu.IsOpen = true;
         }
 
-        private void lab_drog_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
+        private void lab_drag_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
@@ -1012,7 +1012,7 @@ namespace IDCard
             }
             catch (Exception ex)
             {
-                LogtoFile.WriteLog("", 5, ex.ToString(), "");
+                LogtoFile.WriteLog("", (Int32)LogtoFile.LogLevel.Ex, ex.ToString(), "");
             }
         }
 
